@@ -1,6 +1,8 @@
 using UnityEngine;
 using System.Collections.Generic;
 
+public enum TargetTypes { none, point, line, structure, seriesOfExplosions }
+
 /// <summary>
 /// Flow: TargetingStart spends an egg, then targeting or CastStart. CastThink runs until the cast
 /// time elapses, then Execute. After the activation duration, ActivationComplete frees the worker.

@@ -1,5 +1,9 @@
 using UnityEngine;
 
+public enum AnimParams { none, bites, cakeSliceType, damaged, dead, direction, down, drink, hasCake, left, noticeMe, reachedCake, readyGlow, right, scared, sliceGlow, transitionToDay, transitionToNight, up, useB, walk, wiggle, worm_dive_speed, worm_rise_speed, worm_taunt_speed }
+public enum AnimTriggers { blinkDouble, blinkSingle, cocoonEnd, cocoonStart, defeat, eggHatch, fire, grabCake, grabSlice, hammer, happy, hop, hopLeft, hopRight, jumpEnd, jumpExecute, jumpStart, layEggs, loseRocket, mallet, move, peck, sickle, sliceWholeStrawberryCake0, sliceWholeStrawberryCake1, sliceWholeStrawberryCake2, sliceWholeStrawberryCake3, start, throwRock, up, victory, wakeUp, web, webDone }
+public enum AnimStates { Day, ReadyGlow, defeat, idle, victory, victoryScreenFadeIdle }
+
 // Third party model animation calls
 // Right now this just "wraps" the call with validity checks that Unity doesn't report
 
@@ -45,11 +49,11 @@ public class AnimationSystem : MonoBehaviour {
 		animator.SetFloat(param.ToString(), value);
 	}
 
-	public static void SetParamBool(Animator animator, AnimParams param, bool value) {
+	public static void SetParamBool(Animator animator, AnimParams param, bool boolVal) {
 		if (animator == null || !HasParam(animator, param)) {
 			return;
 		}
-		animator.SetBool(param.ToString(), value);
+		animator.SetBool(param.ToString(), boolVal);
 	}
 
 	public static void SetParamInt(Animator animator, AnimParams param, int value) {

@@ -173,7 +173,7 @@ public class BalanceTestEditorPanel : UIControl
 		}
 		else
 		{
-			gameSys.LoadStateAndSetDay(save,false,0,m_selectedNightIndex);
+			gameSys.LoadStateAndSetDay(save,false,0,m_selectedNightIndex,false,true);
 		}
 		yield return new WaitForSecondsRealtime(C_LOAD_DELAY);
 		// Any old state for this night is dropped before saving, so the state saved after loading
@@ -216,7 +216,7 @@ public class BalanceTestEditorPanel : UIControl
 		if(stateIndex>-1)
 			gameSys.LoadState(save,stateIndex,true);
 		else
-			gameSys.LoadStateAndSetDay(save,true,0,night);
+			gameSys.LoadStateAndSetDay(save,true,0,night,false,true);
 		yield return new WaitForSecondsRealtime(C_LOAD_DELAY);
 		//Remove the cake chunks
 		List<CakeChunkUnit> cake=UnitSystem.Get().m_activeCakeChunks;
@@ -354,7 +354,7 @@ public class BalanceTestEditorPanel : UIControl
 					if(stateIndex>-1)
 						gameSys.LoadState(save,stateIndex,true);
 					else
-						gameSys.LoadStateAndSetDay(save,true,0,itDay);
+						gameSys.LoadStateAndSetDay(save,true,0,itDay,false,true);
 					yield return new WaitForSecondsRealtime(C_LOAD_DELAY);
 					//Remove the cake chunks
 					List<CakeChunkUnit> cake=UnitSystem.Get().m_activeCakeChunks;

@@ -1,6 +1,8 @@
 using UnityEngine;
 using System.Collections.Generic;
 
+public enum RockThrowStates { pickingUp, throwing }
+
 /// <summary>
 /// Boss enemy that drinks a heal buff on a fixed interval while empty-handed, and throws nearby
 /// rocks at towers. Its HP is mirrored onto the shared boss bar.
@@ -101,7 +103,7 @@ public class BroAnt : EnemyUnit
                     {
                         // The self stun is removed only here, after the projectile fires, so the
                         // ant stays put for the whole pick-up and throw sequence.
-                        StartCoroutine(ProjectileUnit.FireAtUnit(this, m_throwProjectile, m_launchPointTransform, m_rockThrowTarget, m_throwProjectileProps));
+                        StartCoroutine(ProjectileUnit.FireAtUnit(this, m_throwProjectile, m_launchPointTransform, m_rockThrowTarget, m_throwProjectileProps, (FixedPoint)0f));
                         m_throwingRock = false;
                         Buff.RemoveBuff(m_throwSelfStun, this);
                         AnimationSystem.SetParamBool(m_animator, AnimParams.walk, true);

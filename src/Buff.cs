@@ -229,7 +229,7 @@ public class Buff : MonoBehaviour
             }
         }
 
-        if (m_animationFlagOnApply != AnimParams.NONE)
+        if (m_animationFlagOnApply != AnimParams.none)
             AnimationSystem.SetParamBool(m_hostUnit.m_animator, m_animationFlagOnApply, true);
 
         // Added before ApplyBuff and UpdateHost so the host's hooks run with this buff already in
@@ -248,7 +248,7 @@ public class Buff : MonoBehaviour
 
         m_hostUnit.RemoveBuff(this);
 
-        if (m_animationFlagOnRemove != AnimParams.NONE)
+        if (m_animationFlagOnRemove != AnimParams.none)
             AnimationSystem.SetParamBool(m_hostUnit.m_animator, m_animationFlagOnRemove, false);
 
         UpdateHost();

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 
+public enum CaterpillarButterflyState { caterpillar, cocoon, butterfly }
+
 /// <summary>
 /// Enemy with three forms. The first death turns the caterpillar into a cocoon, and when the cocoon
 /// timer runs out it becomes a butterfly, flying straight to the cake if still heading there.

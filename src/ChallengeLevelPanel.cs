@@ -159,7 +159,7 @@ public class ChallengeLevelPanel : UIControl
                 if (lastStateIndex >= 0 && gameSystem.GetSignedSaveChecksum(saveGame) == saveGame.m_signedChecksum)
                 {
                     // Resumes from the last stored state.
-                    gameSystem.LoadState(saveGame, lastStateIndex);
+                    gameSystem.LoadState(saveGame, lastStateIndex, false);
                     return;
                 }
             }
@@ -194,7 +194,7 @@ public class ChallengeLevelPanel : UIControl
                 int lastStateIndex = Util.StateIndexForSpecificState(saveGame, day);
                 if (lastStateIndex != -1 && gameSystem.GetSignedSaveChecksum(saveGame) == saveGame.m_signedChecksum)
                 {
-                    gameSystem.LoadStateAndSetDay(saveGame, setTargetOnYear: false, stateIndex:lastStateIndex, day:day, levelComplete:true, isScoreAttackReplay:true);
+                    gameSystem.LoadStateAndSetDay(saveGame, playbackAbils: false, stateIndex:lastStateIndex, dayNum:day, isDay:true, fadeScreen:true, loadingIntoScoreAttackReplay:true);
                 }
             }
         }

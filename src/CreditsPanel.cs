@@ -33,7 +33,7 @@ public class CreditsPanel : UIControl
 		for(int i=0;i<m_webLinkButtons.Count;i++)
 		{
 			// Buttons with no matching link, or whose link type is none, are hidden.
-			if(i<data.webLinks.Count && data.webLinks[i].type!=CreditsPersonWebLinkData.Type.none)
+			if(i<data.webLinks.Count && data.webLinks[i].type!=WebLinkType.none)
 			{
 				m_webLinkButtons[i].SetWebLink(data.webLinks[i]);
 				m_webLinkButtons[i].SetVisible(true);

@@ -4,6 +4,9 @@ using System;
 using System.IO;
 using UnityEngine;
 
+public delegate void LeaderboardCallback(string levelName, string results);
+public delegate void FileQueryCallback(byte[] fileBytes, string fileName);
+
 public class DataQuerySystem : MonoBehaviour {
 
 	private static DataQuerySystem m_instance;

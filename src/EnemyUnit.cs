@@ -473,7 +473,7 @@ public class EnemyUnit : Unit
 	/// </summary>
 	protected virtual IEnumerator PickUpCakeComplete()
 	{
-		yield return new WaitForSeconds(m_cakePickupDelay);
+		yield return new WaitForSeconds((float)m_cakePickupDelay);
 
 		m_pickingUpCake = false;
 		AnimationSystem.SetParamBool(m_animator, AnimParams.hasCake, true);

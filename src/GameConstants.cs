@@ -72,9 +72,9 @@ public class GameConstants{
 	public static string C_PATCHER_PREFIX = "Patcher";
 
 	public static string C_DL_PW = "YOUR_DOWNLOAD_PASSWORD";
-	public static string C_SCORES_BASE_64_KEY = "YOUR_SCORES_BASE64_KEY";
-	public static string C_SAVE_SIGN_BASE_64_KEY = "YOUR_SAVE_SIGN_BASE64_KEY";
-	public static string C_DL_BASE_64_KEY = "YOUR_DOWNLOAD_BASE64_KEY";
+	public static string C_SCORES_BASE_64_KEY = "yn6fEk3oqhRCal1vb2NWKA6H0qIe0fGeM7/C1FhUyTE=";
+	public static string C_SAVE_SIGN_BASE_64_KEY = "kOcgy8aDmecAYDG3RabGjrt4FO3XDUWMIi4fHqlSCus=";
+	public static string C_DL_BASE_64_KEY = "/brJBcWs/xst1lsxqkk1KsAimiAQseSIvGKJKpB/LbM=";
 
 	/// <summary>
 	/// These are doubles, so division by them stays in floating point, e.g. 44 / 88.0 = 0.5.

@@ -3,6 +3,8 @@ using System.Reflection;
 using System.Globalization;
 using UnityEngine;
 
+public enum SupportedLanguages { english, french, italian, german, spanish, vietnamese }
+
 public class GameStrings : MonoBehaviour {
 
 	private static GameStrings m_instance;
@@ -120,7 +122,7 @@ public class GameStrings : MonoBehaviour {
 		
 		SetCulture();
 		
-		TextAsset txt = Resources.Load( StringsFile() ) as TextAsset;
+		TextAsset txt = UnityEngine.Resources.Load( StringsFile() ) as TextAsset;
 
 		int len = m_endTag.Length;
 		m_gameStrings = new Dictionary<string,string>();

@@ -11,7 +11,6 @@ using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
-using UnityEngine.Networking;
 using UnityEngine.EventSystems;
 using UnityEngine.SocialPlatforms.Impl;
 using ProtoBuf;
@@ -20,6 +19,7 @@ using Ionic.Zip;
 
 public enum RunMode { debug, alpha, steam, standalone, eventDemo, freeDemo, twitchDemo, kartridge, stageDemo, jump }
 public enum DebugOrRelease { debug, release }
+public enum PlatformType { desktop, mobile, WINDOWS }
 
 public class GameSystem : MonoBehaviour
 {

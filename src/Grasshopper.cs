@@ -1,5 +1,7 @@
 using UnityEngine;
 
+public enum GrasshopperState { moving, jumpPrep, jumping, jumpLand }
+
 /// <summary>
 /// Ground enemy that jumps over cells it cannot walk on. It stops to prepare, flies over, and lands
 /// once it is above walkable ground.

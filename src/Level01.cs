@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using ProtoClasses;
 
 public class Level01 : MonoBehaviour, ILevelScript
 {
@@ -75,7 +76,7 @@ public class Level01 : MonoBehaviour, ILevelScript
 			//place cake
 		case 0:
 			// Only advances on day 1, so a cake placed later does not restart the hints.
-			if(player.m_placementMode == PlacementMode.eNone && unitSystem.m_cakeUnit != null && gameSystem.m_currentDay == 1)
+			if(player.m_placementMode == PlacementMode.none && unitSystem.m_cakeUnit != null && gameSystem.m_currentDay == 1)
 			{
 				AdvanceTutorialStep();
 				return;

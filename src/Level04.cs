@@ -48,7 +48,7 @@ public class Level04 : MonoBehaviour, ILevelScript
 			//place cake
 		case 0:
 			// Stage 0 waits until the cake exists and the player has left placement mode.
-			if(player.m_placementMode == PlacementMode.eNone && unitSystem.m_cakeUnit != null)
+			if(player.m_placementMode == PlacementMode.none && unitSystem.m_cakeUnit != null)
 			{
 				AdvanceTutorialStep();
 				return;

@@ -58,7 +58,7 @@ public class Level05Demo : MonoBehaviour, ILevelScript
 			//place cake
 		case 0:
 			// Hints start only on day 2, once the cake is placed and placement mode has ended.
-			if(player.m_placementMode == PlacementMode.eNone && unitSystem.m_cakeUnit != null && gameSystem.m_currentDay == 2)
+			if(player.m_placementMode == PlacementMode.none && unitSystem.m_cakeUnit != null && gameSystem.m_currentDay == 2)
 			{
 				AdvanceTutorialStep();
 				return;

@@ -51,7 +51,7 @@ public class Level08 : MonoBehaviour, ILevelScript
 		{
 			//place cake
 		case 0:
-			if(player.m_placementMode == PlacementMode.eNone && unitSystem.m_cakeUnit != null)
+			if(player.m_placementMode == PlacementMode.none && unitSystem.m_cakeUnit != null)
 			{
 				AdvanceTutorialStep();
 				return;

@@ -63,7 +63,7 @@ public class MainCamera : MonoBehaviour
 		}
 
 		// yes, when they click on an object, we drag
-		if (Input.GetMouseButtonDown(0) && (UISystem.Get().m_currentInputControl == null) && (Player.Get().m_placementMode == PlacementMode.None) && !Level.Get().m_cameraLocked)
+		if (Input.GetMouseButtonDown(0) && (UISystem.Get().m_currentInputControl == null) && (Player.Get().m_placementMode == PlacementMode.none) && !Level.Get().m_cameraLocked)
 		{
 			StartDragging();
 		}

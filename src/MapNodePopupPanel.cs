@@ -185,7 +185,7 @@ public class MapNodePopupPanel : UIControl
                 int lastStateIndex = saveGame.m_gameStates.Count - 1;
                 if (lastStateIndex >= 0 && gameSystem.GetSignedSaveChecksum(saveGame) == saveGame.m_signedChecksum)
                 {
-                    gameSystem.LoadState(saveGame, lastStateIndex);
+                    gameSystem.LoadState(saveGame, lastStateIndex, false);
                     return;
                 }
             }
@@ -219,7 +219,7 @@ public class MapNodePopupPanel : UIControl
                 int lastStateIndex = Util.StateIndexForSpecificState(saveGame, day);
                 if (lastStateIndex != -1 && gameSystem.GetSignedSaveChecksum(saveGame) == saveGame.m_signedChecksum)
                 {
-                    gameSystem.LoadStateAndSetDay(saveGame, setTargetOnYear: false, stateIndex:lastStateIndex, day:day, levelComplete:true, isScoreAttackReplay:true);
+                    gameSystem.LoadStateAndSetDay(saveGame, playbackAbils: false, stateIndex:lastStateIndex, dayNum:day, isDay:true, fadeScreen:true, loadingIntoScoreAttackReplay:true);
                 }
             }
         }

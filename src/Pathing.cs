@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using UnityEngine;
 
+public enum PathingType { ground, flyer, grasshopper, dynamicGround, staticFull }
+public enum PathingDirection { up, down, left, right }
+
 
 /// <summary>
 /// One neighbour candidate: its cell, the move direction as a PathingDirection value, and the extra

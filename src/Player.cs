@@ -1,5 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
+
+public enum PlacementMode { none, free, grid, onTowerMount, rollingPin, any }
+
 /// <summary>
 /// Player controller held as a single instance. It owns the resources and worker slots, and runs at
 /// most one placement session and one ability-targeting session at a time. FrameUpdate advances
@@ -230,7 +233,7 @@ public class Player : MonoBehaviour
 						{
 							// The path visuals are updated before the test unit is cleared, so the
 							// path shown routes around the proposed structure.
-							level.UpdatePathVisualsWithNewPath(unitSystem.m_cakeUnit.m_gridPosition, unitSystem.m_cakeUnit.m_footprint);
+							level.UpdatePathVisualsWithNewPath(unitSystem.m_cakeUnit.m_gridPosition, unitSystem.m_cakeUnit.m_footprint, false);
 							grid.ClearGridOccupyingUnit(m_pathingTestUnit);
 							level.StopSpawnPointPathErrorFlashing();
 						}

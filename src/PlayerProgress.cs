@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using ProtoClasses;
 using System;
 
+public enum ProgressVersion { beta, kartridge_launch }
+
 /// <summary>
 /// Older binary-formatted shape of the player progress, kept so existing save files can be read and
 /// turned into PlayerProgressProto through ConvertToProto.

@@ -2,6 +2,8 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 
+public enum PostLevelSurveyDifficulty { none, tooEasy, justRight, tooHard }
+
 public class PostLevelSurveyPanel : UIControl {
 	public float m_minDisplayTimeAfterSubmit;
 	

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
+public enum ProjectileType { straightLine, homing, macrossHoming, parabolic, melee }
+
 /// <summary>
 /// Per-shot projectile settings; use Copy before changing them per shot so the shared instance
 /// stays unchanged.

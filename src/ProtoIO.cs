@@ -27,7 +27,7 @@ public static class ProtoIO
         return returnObject;
     }
     
-    public static T LoadObjectFromFile<T>(string dirPath, string fileName, bool usePersistentDataFolder, bool usePlayFab = true) 
+    public static T LoadObjectFromFile<T>(string dirPath, string fileName, bool usePersistentDataFolder = true, bool usePlayFab = true) 
     {
         T returnObject = default(T);
         

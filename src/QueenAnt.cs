@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
+public enum QueenAntState { moving, droppingEggs, grabbingCake }
+
 /// <summary>
 /// Boss ant: flies toward the cake, lays egg spawn points on open ground, then takes the whole cake
 /// at once instead of one slice.

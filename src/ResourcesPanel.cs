@@ -515,7 +515,7 @@ public class ResourcesPanel : UIControl
 	public void ShowWormGotAwayTutorial()
 	{
 		m_spiceTutorialPanel.SetVisible(visible: true);
-		m_spiceTutorialPanel.SetTutorialText("Tutorial/WormGotAway", setLinkable: true);
+		m_spiceTutorialPanel.SetTutorialText("Tutorial/WormGotAway", clickToContinue: true);
 		m_spiceTutorialPanel.SetMaxWidth(800f);
 		m_spiceTutorialPanel.SetAnchoredPosition(new Vector2(1080f, -853f));
 		PlayerProgress.SetHasSeenWormGotAwayTutorial();

@@ -151,7 +151,7 @@ public class SpawnPoint : MonoBehaviour
                         {
                             EnemyUnit spawnUnit = swarmPattern.m_creeps[i];
                             FVector2 swarmOffset = (FVector2)swarmPattern.m_swarmPoints[i].position;
-                            EnemyUnit unit = unitSystem.SpawnUnit(spawnUnit, (FVector2)m_gridPosition, fadeIn: true) as EnemyUnit;
+                            EnemyUnit unit = unitSystem.SpawnUnit(spawnUnit, (FVector2)m_gridPosition) as EnemyUnit;
 
                             if (m_dynamic)
                             {

@@ -1,5 +1,7 @@
 using UnityEngine;
 
+public enum SpiderState { moving, webStart, webFinsh }
+
 /// <summary>
 /// Stops to web the nearest unwebbed tower in range, then waits for the finish time before walking
 /// on.

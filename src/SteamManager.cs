@@ -5,6 +5,9 @@ using System.Text;
 using UnityEngine;
 using Steamworks;
 
+public enum Achievements { ACH_SCORE_ATTACK, ACH_ALL_THE_SPICE, ACH_STRAWBERRY_NO_TOUCHING, ACH_CARROT_NO_TOUCHING, ACH_PINEAPPLE_NO_TOUCHING }
+public enum AchievementStats { STAT_SPICE_COUNT, STAT_STRAWBERRY_LEVELS_NO_TOUCHING, STAT_CARROT_LEVELS_NO_TOUCHING, STAT_PINEAPPLE_LEVELS_NO_TOUCHING }
+
 /// <summary>
 /// Single persistent owner of the Steamworks API; every public member is static and returns early
 /// unless the game runs in Steam mode and init succeeded.

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
+public enum TowerTargetPriority { farthestAdvanced, highestHP, maximizeBuffs }
+
 /// <summary>
 /// Tower targeting and firing driven by the deterministic game loop; rotation is visual only and
 /// uses Unity frame time.

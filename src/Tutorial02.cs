@@ -118,7 +118,7 @@ public class Tutorial02 : MonoBehaviour, ILevelScript
             case 2:
             {
                 // Leaving placement mode of any kind counts as having picked the cake.
-                if (Player.Get().m_placementMode != PlacementMode.None)
+                if (Player.Get().m_placementMode != PlacementMode.none)
                 {
                     AdvanceTutorialStep();
                 }
@@ -129,7 +129,7 @@ public class Tutorial02 : MonoBehaviour, ILevelScript
             {
                 // Placement mode returning to None means the placement ended. A cake unit means it
                 // was placed; otherwise it was cancelled and the stage is rolled back.
-                if (Player.Get().m_placementMode == PlacementMode.None)
+                if (Player.Get().m_placementMode == PlacementMode.none)
                 {
                     if (unitSystem.m_cakeUnit != null)
                     {
@@ -193,7 +193,7 @@ public class Tutorial02 : MonoBehaviour, ILevelScript
 
             case 10:
             {
-                if (Player.Get().m_placementMode != PlacementMode.None)
+                if (Player.Get().m_placementMode != PlacementMode.none)
                 {
                     AdvanceTutorialStep();
                 }
@@ -202,7 +202,7 @@ public class Tutorial02 : MonoBehaviour, ILevelScript
 
             case 11:
             {
-                if (Player.Get().m_placementMode == PlacementMode.None)
+                if (Player.Get().m_placementMode == PlacementMode.none)
                 {
                     // Recomputed every frame while not placing, so the hint hides once a structure
                     // occupies m_wallPosition1.

@@ -5,6 +5,8 @@ using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
+public enum CursorTypes { none, normal }
+
 public class UISystem : UIControl
 {
     //--Members---------------------------------------------------------
@@ -381,7 +383,7 @@ public class UISystem : UIControl
                 if (Input.GetMouseButtonUp(0))
                 {
                     //handle towers previously placed by dragging left mouse button
-                    if (player.m_placementMode != PlacementMode.NONE)
+                    if (player.m_placementMode != PlacementMode.none)
                     {
                         // A release over UI still places the structure if a wall unit lies under
                         // the pointer.
@@ -406,7 +408,7 @@ public class UISystem : UIControl
                     if (m_tutorialPanel.GetVisibleInHierarchy()
                             && m_tutorialPanel.m_clickToContinueReady
                             && !m_tutorialPanel.m_hasBeenClicked
-                            && player.m_placementMode == PlacementMode.NONE)
+                            && player.m_placementMode == PlacementMode.none)
                     {
                         m_tutorialPanel.Click();
                     }
@@ -414,11 +416,11 @@ public class UISystem : UIControl
                             && m_resourcesPanel.m_spiceTutorialPanel.GetVisibleInHierarchy()
                             && m_resourcesPanel.m_spiceTutorialPanel.m_clickToContinueReady
                             && !m_resourcesPanel.m_spiceTutorialPanel.m_hasBeenClicked
-                            && player.m_placementMode == PlacementMode.NONE)
+                            && player.m_placementMode == PlacementMode.none)
                     {
                         m_resourcesPanel.m_spiceTutorialPanel.Click();
                     }
-                    else if (player.m_placementMode != PlacementMode.NONE)
+                    else if (player.m_placementMode != PlacementMode.none)
                     {
                         player.PlacementExecute();
                     }
@@ -472,7 +474,7 @@ public class UISystem : UIControl
                 }
                 else if (Input.GetMouseButtonDown(1))
                 {
-                    if (player.m_placementMode != PlacementMode.NONE)
+                    if (player.m_placementMode != PlacementMode.none)
                     {
                         player.PlacementCancel();
                     }
@@ -496,7 +498,7 @@ public class UISystem : UIControl
                     }
                 }
                 else if (player.m_abilTargetingMode == TargetTypes.none &&
-                        player.m_placementMode == PlacementMode.NONE &&
+                        player.m_placementMode == PlacementMode.none &&
                         GetNumUIControlsUnderScreenPosition(Input.mousePosition) == 0)
                 {
                     StructureUnit hoverUnit = GetUnitUnderScreenPosition(Layers.allStructures, Input.mousePosition) as StructureUnit;
@@ -577,7 +579,7 @@ public class UISystem : UIControl
                             if (m_tutorialPanel.GetVisibleInHierarchy()
                                     && m_tutorialPanel.m_clickToContinueReady
                                     && !m_tutorialPanel.m_hasBeenClicked
-                                    && player.m_placementMode == PlacementMode.NONE)
+                                    && player.m_placementMode == PlacementMode.none)
                             {
                                 m_tutorialPanel.Click();
                             }
@@ -585,11 +587,11 @@ public class UISystem : UIControl
                                     && m_resourcesPanel.m_spiceTutorialPanel.GetVisibleInHierarchy()
                                     && m_resourcesPanel.m_spiceTutorialPanel.m_clickToContinueReady
                                     && !m_resourcesPanel.m_spiceTutorialPanel.m_hasBeenClicked
-                                    && player.m_placementMode == PlacementMode.NONE)
+                                    && player.m_placementMode == PlacementMode.none)
                             {
                                 m_resourcesPanel.m_spiceTutorialPanel.Click();
                             }
-                            else if (player.m_placementMode == PlacementMode.NONE)
+                            else if (player.m_placementMode == PlacementMode.none)
                             {
                                 // Point, line and series targeting are not confirmed on
                                 // touch-down. They are handled when the finger lifts.
@@ -632,7 +634,7 @@ public class UISystem : UIControl
                         case TouchPhase.Ended:
                             // Placement is executed on lift, not on touch-down, so dragging the
                             // finger moves the ghost before committing.
-                            if (player.m_placementMode != PlacementMode.NONE)
+                            if (player.m_placementMode != PlacementMode.none)
                             {
                                 //unless we're over the HUD, execute placement
                                 PointerEventData pointer = new PointerEventData(EventSystem.current);
@@ -891,12 +893,12 @@ public class UISystem : UIControl
                 ToggleDebugMenus();
             }
             if (Input.GetButtonDown("PreviewScreenshot")
-                    && gameSystem.m_runMode == RunMode.game)  //don't allow toggle in demo mode
+                    && gameSystem.m_runMode != RunMode.eventDemo)  //don't allow toggle in demo mode
             {
                 gameSystem.LevelPreviewScreenshot();
             }
             if (Input.GetButtonDown("TestScreenshot")
-                    && gameSystem.m_runMode == RunMode.game
+                    && gameSystem.m_runMode != RunMode.eventDemo
                     && gameSystem.m_testScreenshotEnabled)  //don't allow toggle in demo mode, or if disabled
             {
                 gameSystem.TestScreenshot();
@@ -1036,7 +1038,7 @@ public class UISystem : UIControl
             {
                 player.AbilTargetCancel();
             }
-            else if (player.m_placementMode != PlacementMode.NONE)
+            else if (player.m_placementMode != PlacementMode.none)
             {
                 player.PlacementCancel();
             }

@@ -1,6 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
 
+public enum WebLinkType { none, website, twitter, instagram, facebook, linkedin, storePage }
+
 [System.Serializable]
 public class WebLink
 {

@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
+public enum DamageType { normal, ability }
+public enum RangeIndicatorType { circle, box }
+
 /// <summary>
 /// Base for placed units and enemies. Pooled units are reused through Reset, which re-runs
 /// InitializeProperties but not Initialize.

@@ -209,7 +209,7 @@ public class UnitSystem : MonoBehaviour {
 
     void PopulateUnitDictionary() {
         if ( GameSystem.Get().m_runMode == RunMode.freeDemo || GameSystem.Get().m_runMode == RunMode.twitchDemo ) {
-            foreach ( var u in Resources.LoadAll<Unit>( "Prefabs/Units" ) ) {
+            foreach ( var u in UnityEngine.Resources.LoadAll<Unit>( "Prefabs/Units" ) ) {
                 if ( u.m_id != "" && u.m_ignoreInFreeDemo == false ) {
                     // Dictionary.Add throws if two prefabs share an id. Prefabs with an empty id
                     // are never registered.
@@ -218,7 +218,7 @@ public class UnitSystem : MonoBehaviour {
             }
         }
         else {
-            foreach ( var u in Resources.LoadAll<Unit>( "Prefabs/Units" ) ) {
+            foreach ( var u in UnityEngine.Resources.LoadAll<Unit>( "Prefabs/Units" ) ) {
                 if ( u.m_id != "" ) {
                     m_unitDictionary.Add( u.m_id, u );
                 }
@@ -228,14 +228,14 @@ public class UnitSystem : MonoBehaviour {
 
     void PopulateSwarmPatternDictionary() {
         if ( GameSystem.Get().m_runMode == RunMode.freeDemo || GameSystem.Get().m_runMode == RunMode.twitchDemo ) {
-            foreach ( var s in Resources.LoadAll<SwarmPattern>( "Prefabs/SwarmPatterns" ) ) {
+            foreach ( var s in UnityEngine.Resources.LoadAll<SwarmPattern>( "Prefabs/SwarmPatterns" ) ) {
                 if ( s.m_id != "" && s.m_ignoreInFreeDemo == false ) {
                     m_swarmPatterns.Add( s.m_id, s );
                 }
             }
         }
         else {
-            foreach ( var s in Resources.LoadAll<SwarmPattern>( "Prefabs/SwarmPatterns" ) ) {
+            foreach ( var s in UnityEngine.Resources.LoadAll<SwarmPattern>( "Prefabs/SwarmPatterns" ) ) {
                 if ( s.m_id != "" ) {
                     m_swarmPatterns.Add( s.m_id, s );
                 }

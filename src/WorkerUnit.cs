@@ -1,5 +1,7 @@
 using UnityEngine;
 
+public enum WorkerJob { none, build, harvest, chop, upgrade, ability }
+
 public class WorkerUnit : Unit {
     public int m_workerIndex;
     /// <summary>

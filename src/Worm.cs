@@ -1,6 +1,8 @@
 using ProtoClasses;
 using UnityEngine;
 
+public enum WormState { burrowed, unburrowed }
+
 /// <summary>
 /// Moves along its path while burrowed, jumps the enter-to-exit gap when it surfaces, then stays in
 /// place while up.

@@ -1,0 +1,7 @@
+[System.Serializable]
+public class ScreenshotResolutions
+{
+	public string m_name = "";
+	public int m_width;
+	public int m_height;
+}
