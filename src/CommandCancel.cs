@@ -25,7 +25,7 @@ public class CommandCancel : Command
             // The cake can only be cancelled on day 1. Other structures can be cancelled on any
             // day, in these four in-progress states only.
             if (structure != UnitSystem.Get().m_cakeUnit || GameSystem.Get().m_currentDay == 1)
-                return structure.m_state == StructureStates.planned
+                return structure.m_state == StructureStates.underConstruction
                     || structure.m_state == StructureStates.underDeconstruction
                     || structure.m_state == StructureStates.workerAssigned
                     || structure.m_state == StructureStates.upgrading;

@@ -323,6 +323,8 @@ public class GameSystem : MonoBehaviour
 		UISystem.Get().m_saveSelectList.PopulateList(GetSaveGameList());
 
 		StartCoroutine(CheckVanityName());
+		if (!PlayerProgress.HasUploadedHardwareInfo())
+			StartCoroutine(UploadHardwareInfo());
 
 		// Turn off patcher download checks in editor.
 		if (m_runMode == RunMode.standalone &&

@@ -15,13 +15,11 @@ public class UpgradeData : MonoBehaviour
 }
 
 /// <summary>
-/// Anything placed on the grid. A placed structure is planned until nightfall completes its build;
+/// Anything placed on the grid. A placed structure is under construction until nightfall completes its build;
 /// upgrades, harvests, chops and sales likewise complete at nightfall or are cancelled by day.
 /// </summary>
 public class StructureUnit : Unit
 {
-	public static Color C_PLANNED_TINT = new Color(1f, 1f, 1f, 0.5f);
-
 	public GridCoords m_gridPosition;
 	public GridCoords m_footprint = new GridCoords(1, 1);
 	public bool m_blocksPathing;
@@ -138,15 +136,7 @@ public class StructureUnit : Unit
 	{
 		switch (state)
 		{
-			case StructureStates.underConstruction:
-			case StructureStates.planned:
-				// By day a build is only planned: nightfall completes it, and until then it can be
-				// undone.
-				SetTintColor(C_PLANNED_TINT, "Planned");
-				state = StructureStates.planned;
-				break;
 			case StructureStates.active:
-				ClearTintColor("Planned");
 				// Any upgrade in progress is finished.
 				m_currentUpgrade = null;
 				break;
@@ -280,7 +270,7 @@ public class StructureUnit : Unit
 			return;
 		}
 
-		if (m_state == StructureStates.planned || m_state == StructureStates.upgrading)
+		if (m_state == StructureStates.underConstruction || m_state == StructureStates.upgrading)
 			TransitionToState(StructureStates.active);
 
 		if (m_state == StructureStates.active)
