@@ -520,11 +520,11 @@ public class WaveEditorPanel : UIControl
                     spawnWaveNode.Attributes.Append(spawnWaveCountAttr);
 
                     XmlAttribute spawnWaveDelayAttr = xmlDoc.CreateAttribute("spawnDelay");
-                    spawnWaveDelayAttr.Value = FixedPoint.GameLoopsToTime(w.m_spawnDelayLoops).ToString();
+                    spawnWaveDelayAttr.Value = FixedPoint.GameLoopsToTime(w.m_spawnDelayLoops).ToString(System.Globalization.CultureInfo.InvariantCulture);
                     spawnWaveNode.Attributes.Append(spawnWaveDelayAttr);
 
                     XmlAttribute spawnWaveWaveDelayAttr = xmlDoc.CreateAttribute("waveDelay");
-                    spawnWaveWaveDelayAttr.Value = FixedPoint.GameLoopsToTime(w.m_waveDelayLoops).ToString();
+                    spawnWaveWaveDelayAttr.Value = FixedPoint.GameLoopsToTime(w.m_waveDelayLoops).ToString(System.Globalization.CultureInfo.InvariantCulture);
                     spawnWaveNode.Attributes.Append(spawnWaveWaveDelayAttr);
 
                     XmlAttribute spawnWaveSwarmPatternAttr = xmlDoc.CreateAttribute("swarmPattern");
