@@ -1,0 +1,45 @@
+using System;
+using System.IO;
+
+// Options, then one command a line from --script FILE or stdin, until quit, end of input or Application.Quit (README.md "Start").
+static class Program
+{
+	static int Main(string[] args)
+	{
+		string data = null, server = null, runMode = null, resources = null, script = null;
+		bool debug = false;
+		for (int i = 0; i < args.Length; i++)
+		{
+			if (args[i] == "--debug")
+			{
+				debug = true;
+				continue;
+			}
+			string value = i + 1 < args.Length ? args[++i] : null;
+			switch (value == null ? null : args[i - 1])
+			{
+				case "--data": data = value; break;
+				case "--server": server = value; break;
+				case "--run-mode": runMode = value; break;
+				case "--resources": resources = value; break;
+				case "--script": script = value; break;
+				default:
+					Console.Error.WriteLine("usage: Host [--data DIR] [--server URL] [--run-mode MODE] [--debug] [--resources DIR] [--script FILE] [< commands]");
+					return 2;
+			}
+		}
+		using HostRunner runner = new HostRunner(data, server, runMode, debug, resources);
+		runner.Start();
+		using TextReader input = script != null ? File.OpenText(script) : Console.In;
+		for (string line = input.ReadLine(); line != null && !runner.Done; line = input.ReadLine())
+		{
+			if (line.Trim().Length > 0 && !line.TrimStart().StartsWith("#"))
+			{
+				Console.WriteLine("> " + line.Trim());
+			}
+			Console.Write(runner.Run(line));
+		}
+		Console.Write(runner.Run("quit"));
+		return 0;
+	}
+}
