@@ -53,9 +53,11 @@ public static class Master
 		UnitSystem units = Child<UnitSystem>(root, "UnitSystem");
 		units.m_pooledUnitsParent = Child<Transform>(units.gameObject, "PooledUnits");
 		units.m_footprintVisualPrefab = Prefabs.FootprintVisual;
+		units.m_defaultSwarmPattern = UnityEngine.Resources.Load<SwarmPattern>("Prefabs/SwarmPatterns/Ant");
 		units.m_footprintBlockColor = new Color(1, 0.3f, 0.3f, 0.5f);
 		units.m_footprintOkColor = new Color(0.3f, 1, 0.3f, 0.5f);
 		units.m_pickUpCakeSound = Art.Sound("PickUpCake");
+		Units.Assign(units, player);
 		Grid grid = Child<Grid>(root, "Grid");
 		grid.m_gridVisual = Child<SpriteRenderer>(grid.gameObject, "GridVisual").gameObject;
 		grid.m_gridVisual.GetComponent<SpriteRenderer>().sprite = Art.Sprite("GridCell");

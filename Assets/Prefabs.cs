@@ -75,7 +75,7 @@ public static class Prefabs
 			go.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
 			RadialMenu menu = go.AddComponent<RadialMenu>();
 			menu.m_offset = new Vector3(0, 0.5f, -1);
-			foreach (CommandButton b in Controls<CommandButton>(go.transform, "CommandButton", 6))
+			foreach (CommandButton b in Controls<CommandButton>(go.transform, "CommandButton", 8))
 			{
 				Click(b, b.CommandButtonClick);
 				menu.m_commandButtons.Add(b);

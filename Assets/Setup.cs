@@ -24,6 +24,9 @@ public static class Setup
 		s_registered = true;
 		Levels.Create();
 		Prefabs.Create();
+		Units.Register();
+		Creeps.Register();
+		LevelScenes.Register();
 		Engine.Scenes[C_FIRST_SCENE] = Menus.Loading;
 		Engine.Scenes[GameConstants.C_MASTER_SCENE_NAME] = Master.Build;
 		Engine.Scenes[Levels.SplashScreen.m_id] = Menus.SplashScreen;

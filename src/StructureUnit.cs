@@ -121,10 +121,11 @@ public class StructureUnit : Unit
 				m_mountStructure.m_unitMountedOnThisStructure = this;
 		}
 
-		grid.AddGridOccupyingUnit(this, recalculatePaths);
-
+		// The cake is known before paths are recalculated, so they lead to it.
 		if (m_cakeComponent)
 			UnitSystem.Get().CakeSpawned(this);
+
+		grid.AddGridOccupyingUnit(this, recalculatePaths);
 
 		m_structureUI = GetComponentInChildren<StructureUI>(true);
 		if (m_structureUI)

@@ -391,6 +391,11 @@ public class WorldMapPanel : UIControl
         m_runningTutorial = false;
     }
 
+    private void Update()
+    {
+        m_totalHighScoreLeaderboard.FrameUpdate();
+    }
+
     /// <summary>
     /// Shows the total score only after a successful query and only when the local player is ranked
     /// with a score above 0.
