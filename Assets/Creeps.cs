@@ -235,7 +235,7 @@ public static class Creeps
 			u.m_animator = sprite.AddComponent<Animator>();
 			u.m_animator.runtimeAnimatorController = anim.C;
 			Add<DestroyOnAnimCallback>(sprite);
-			u.m_animBoolsToReset = anim.C.parameters.Where(p => p.type == Bool).Select(p => Enum.Parse<AnimParams>(p.name)).ToList();
+			u.m_animBoolsToReset = anim.C.parameters.Where(p => p.type == Bool && p.name != nameof(AnimParams.useB)).Select(p => Enum.Parse<AnimParams>(p.name)).ToList();
 			u.m_cakeAttachPoints.Add(Child(u, "CakeAttachPoint", new Vector3(0, 0.35f)).transform);
 			if (hpBar)
 			{
@@ -246,7 +246,7 @@ public static class Creeps
 				HPBar bar = Add<HPBar>(barObject);
 				bar.m_segmented = false;
 				bar.m_rectTransform = (RectTransform)bar.transform;
-				bar.m_sliders = new List<Slider> { Build.Node(bar, "Bar").AddComponent<Slider>() };
+				bar.m_sliders.Add(Build.Node(bar, "Bar").AddComponent<Slider>());
 				bar.m_overlaySlider = Build.Node(bar, "Overlay").AddComponent<Slider>();
 			}
 			build(u);

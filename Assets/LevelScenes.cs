@@ -95,7 +95,7 @@ public static class LevelScenes
 
 	static void Level06()
 	{
-		Level level = Make(Levels.Level06.m_id, 6, new[] { 40, 20, 25 }, "Wall", "StrawberryShooter", "Frosting", "WatermelonCatapult");
+		Level level = Make(Levels.Level06.m_id, 6, new[] { 40, 25, 30 }, "Wall", "StrawberryShooter", "Frosting", "WatermelonCatapult");
 		Spawn(0, -1, 4);
 		Unit("Rock", 2, 4);
 		Unit("Rock", 5, 4);

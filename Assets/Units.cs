@@ -34,6 +34,7 @@ public static class Units
 			Cake cake = Add<Cake>(s.gameObject);
 			cake.m_damageStates = new[] { Art.Sprite("CakeBitten"), Art.Sprite("CakeHalf"), Art.Sprite("CakeCrumbs") };
 			cake.m_cakeSliceTrigger = AnimTriggers.grabSlice;
+			s.m_animator = Animate(s, Controller("Cake", 0, new string[0]));
 			s.m_maxHP = 10;
 			s.m_statusBarOffset = new Vector3(0, 1.2f, 0);
 			HPBar bar = Build.Node(Canvas(s), "HPBar").AddComponent<HPBar>();
@@ -51,16 +52,18 @@ public static class Units
 		Wheat = Structure<StructureUnit>("Wheat", PlacementMode.grid, true, "Structure", 0, 0, "", s =>
 		{
 			Add<Harvestable>(s.gameObject).m_resourceValue = new Resources(-1, 5);
+			s.m_animator = Animate(s, Controller("Wheat", 0, new string[0]));
 			Command<CommandBreakHarvestable>(s, "Commands/Harvest");
 			Cancel(s);
 		});
 		Carrot = Structure<StructureUnit>("Carrot", PlacementMode.grid, true, "Wall", 0, 0, "", s =>
 		{
 			Add<Breakable>(s.gameObject);
+			s.m_animator = Animate(s, Controller("Carrot", 0, new string[0]));
 			Command<CommandBreakCarrot>(s, "Commands/Chop");
 			Cancel(s);
 		});
-		Rock = Structure<BroAntThrowable>("Rock", PlacementMode.none, false, null, 0, 0, "", null);
+		Rock = Structure<BroAntThrowable>("Rock", PlacementMode.none, false, null, 0, 0, "", s => s.m_animator = Animate(s, Controller("Rock", 0, new string[0])));
 
 		StrawberryShooter = Tower<AbilStrawberryShooter>("StrawberryShooter", "2", 8, Projectile<ProjectileUnit>("StrawberryProjectile"),
 			Props(ProjectileType.homing, 8, 5), 3, 1.5f, Buff("BiggerBerries", b => b.m_damageMultiplier = 1.5f),
