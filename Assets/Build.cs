@@ -204,4 +204,23 @@ public static class Build
 	static void Up(UIControl c, BaseEventData e) => c.MouseUp();
 	static void Enter(UIControl c, BaseEventData e) => c.MouseEnter();
 	static void Exit(UIControl c, BaseEventData e) => c.MouseExit();
+
+	// Adds a component with its serialised lists and [Serializable] fields made, as Unity does for a component in an asset.
+	public static T Add<T>(GameObject go) where T : MonoBehaviour
+	{
+		T c = go.AddComponent<T>();
+		for (Type t = typeof(T); t != typeof(MonoBehaviour); t = t.BaseType)
+		{
+			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				Type ft = f.FieldType;
+				if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute)) && f.GetValue(c) == null
+					&& (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) || ft.IsClass && ft.IsDefined(typeof(SerializableAttribute), false) && ft.Assembly == typeof(FixedPoint).Assembly))
+				{
+					f.SetValue(c, Activator.CreateInstance(ft));
+				}
+			}
+		}
+		return c;
+	}
 }

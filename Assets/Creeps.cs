@@ -74,8 +74,8 @@ public static class Creeps
 			u.m_enterPoint = Child(u, "EnterPoint", new Vector3(-0.75f, 0)).transform;
 			u.m_exitPoint = Child(u, "ExitPoint", new Vector3(0.75f, 0)).transform;
 			u.m_spiceTransforms.Add(Child(u.m_spriteRenderer, "SpicePoint", new Vector3(0, 0.25f)).transform);
-			Add<SpawnSpiceFromAnim>(u.m_spriteRenderer.gameObject);
-			Add<TriggerSoundFromAnim>(u.m_spriteRenderer.gameObject).m_sounds.Add(Art.Sound("SpiceDrop"));
+			Build.Add<SpawnSpiceFromAnim>(u.m_spriteRenderer.gameObject);
+			Build.Add<TriggerSoundFromAnim>(u.m_spriteRenderer.gameObject).m_sounds.Add(Art.Sound("SpiceDrop"));
 		});
 
 		anim = new CreepAnim("CrabApple").Params(Float, "bites", "cakeSliceType").Params(Bool, "up", "down", "left", "right");
@@ -170,7 +170,7 @@ public static class Creeps
 			u.m_throwSelfStun = stun;
 			u.m_drinkTimeInterval = 10;
 			u.m_drinkBuff = Buff<EnemyBuff>("Drink", b => (b.m_stunned, b.m_duration, b.m_hpRestoredPerGameLoop) = (true, 2, 1));
-			Add<TriggerSoundFromAnim>(u.m_spriteRenderer.gameObject).m_sounds.Add(Art.Sound("RockThrow"));
+			Build.Add<TriggerSoundFromAnim>(u.m_spriteRenderer.gameObject).m_sounds.Add(Art.Sound("RockThrow"));
 		}, pool: false, hpBar: false);
 
 		anim = new CreepAnim("QueenAnt", "fly", destroyOnDeath: false);
@@ -225,16 +225,16 @@ public static class Creeps
 		T u = null;
 		Engine.RegisterResource("Prefabs/Units/" + id, Engine.BuildPrefab(id, go =>
 		{
-			u = Add<T>(go);
+			u = Build.Add<T>(go);
 			(u.m_id, u.m_displayName, u.m_maxHP, u.m_speedTier, u.m_poolUnit, u.m_deathTime) = (id, "Creeps/" + id + "/Name", hp, tier, pool, 0.5f);
-			u.m_circleCollider = Add<SyncColliderCircle>(go);
+			u.m_circleCollider = Build.Add<SyncColliderCircle>(go);
 			u.m_circleCollider.m_radius = 0.3f;
 			GameObject sprite = Child(u, "Sprite");
 			u.m_spriteRenderer = sprite.AddComponent<SpriteRenderer>();
 			u.m_spriteRenderer.sprite = Art.Sprite(id);
 			u.m_animator = sprite.AddComponent<Animator>();
 			u.m_animator.runtimeAnimatorController = anim.C;
-			Add<DestroyOnAnimCallback>(sprite);
+			Build.Add<DestroyOnAnimCallback>(sprite);
 			u.m_animBoolsToReset = anim.C.parameters.Where(p => p.type == Bool && p.name != nameof(AnimParams.useB)).Select(p => Enum.Parse<AnimParams>(p.name)).ToList();
 			u.m_cakeAttachPoints.Add(Child(u, "CakeAttachPoint", new Vector3(0, 0.35f)).transform);
 			if (hpBar)
@@ -243,7 +243,7 @@ public static class Creeps
 				GameObject barObject = Child(u, "HPBar");
 				barObject.AddComponent<RectTransform>().localScale = new Vector3(0.01f, 0.01f, 1);
 				barObject.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
-				HPBar bar = Add<HPBar>(barObject);
+				HPBar bar = Build.Add<HPBar>(barObject);
 				bar.m_segmented = false;
 				bar.m_rectTransform = (RectTransform)bar.transform;
 				bar.m_sliders.Add(Build.Node(bar, "Bar").AddComponent<Slider>());
@@ -252,25 +252,6 @@ public static class Creeps
 			build(u);
 		}));
 		return u;
-	}
-
-	// Adds a component with its serialised lists and [Serializable] game classes made, as Unity's serializer does for an asset.
-	static T Add<T>(GameObject go) where T : MonoBehaviour
-	{
-		T c = go.AddComponent<T>();
-		for (Type t = typeof(T); t != typeof(MonoBehaviour); t = t.BaseType)
-		{
-			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			{
-				Type ft = f.FieldType;
-				if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute)) && f.GetValue(c) == null
-					&& (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) || ft.IsClass && ft.IsDefined(typeof(SerializableAttribute), false) && ft.Assembly == typeof(FixedPoint).Assembly))
-				{
-					f.SetValue(c, Activator.CreateInstance(ft));
-				}
-			}
-		}
-		return c;
 	}
 
 	static GameObject Child(Component parent, string name, Vector3 at = default)
@@ -285,7 +266,7 @@ public static class Creeps
 	{
 		Engine.RegisterResource("Prefabs/SwarmPatterns/" + id, Engine.BuildPrefab(id, go =>
 		{
-			SwarmPattern s = Add<SwarmPattern>(go);
+			SwarmPattern s = Build.Add<SwarmPattern>(go);
 			s.m_id = id;
 			s.m_debugTexture = Art.Sprite(id);
 			s.m_swarmPoints = (points.Length > 0 ? points : new[] { Vector2.zero }).Select((p, i) => Child(s, "Point" + (i + 1), p).transform).ToList();
@@ -295,7 +276,7 @@ public static class Creeps
 
 	static T Buff<T>(string id, Action<T> set) where T : Buff => Engine.BuildPrefab(id, go =>
 	{
-		T b = Add<T>(go);
+		T b = Build.Add<T>(go);
 		b.m_id = id;
 		set(b);
 	}).GetComponent<T>();
@@ -305,9 +286,9 @@ public static class Creeps
 		GameObject prefab = Engine.BuildPrefab(id, go =>
 		{
 			go.layer = LayerMask.NameToLayer("Projectile");
-			ProjectileUnit p = Add<ProjectileUnit>(go);
+			ProjectileUnit p = Build.Add<ProjectileUnit>(go);
 			(p.m_id, p.m_poolUnit) = (id, true);
-			p.m_circleCollider = Add<SyncColliderCircle>(go);
+			p.m_circleCollider = Build.Add<SyncColliderCircle>(go);
 			p.m_circleCollider.m_radius = 0.1f;
 			p.m_spriteRenderer = Child(p, "Sprite").AddComponent<SpriteRenderer>();
 			p.m_spriteRenderer.sprite = Art.Sprite(id);
@@ -325,7 +306,7 @@ public static class Creeps
 	static VisualFX Poof() => Engine.BuildPrefab("CakePoof", go =>
 	{
 		go.AddComponent<SpriteRenderer>().sprite = Art.Sprite("CakePoof");
-		VisualFX fx = Add<VisualFX>(go);
+		VisualFX fx = Build.Add<VisualFX>(go);
 		fx.m_animator = go.AddComponent<Animator>();
 		fx.m_animator.runtimeAnimatorController = new RuntimeAnimatorController { name = "CakePoof" };
 		fx.m_animator.runtimeAnimatorController.AddState("poof", new AnimationClip { name = "poof", length = 0.5f });
@@ -334,13 +315,13 @@ public static class Creeps
 	// Where the queen lays eggs: a dynamic spawn point (no path lines) whose eggs hatch one by one as its creeps come out.
 	static SpawnPoint EggSpawnPoint() => Engine.BuildPrefab("QueenAntEggSpawnPoint", go =>
 	{
-		SpawnPoint spawn = Add<SpawnPoint>(go);
+		SpawnPoint spawn = Build.Add<SpawnPoint>(go);
 		spawn.m_displayPathingVisuals = false;
 		spawn.m_spriteRenderer = go.AddComponent<SpriteRenderer>();
 		spawn.m_spriteRenderer.sprite = Art.Sprite("QueenAntEggs");
 		PathingLine Line(string name)
 		{
-			PathingLine line = Add<PathingLine>(Child(spawn, name));
+			PathingLine line = Build.Add<PathingLine>(Child(spawn, name));
 			line.m_lineRenderer = line.gameObject.AddComponent<LineRenderer>();
 			return line;
 		}
@@ -352,7 +333,7 @@ public static class Creeps
 		spawn.m_spawnPointUI = Build.Control<SpawnPointUI>(canvas, "SpawnPointUI");
 		spawn.m_spawnPointUI.m_previewWave = UnityEngine.Object.Instantiate(Prefabs.SpawnPreviewWave, spawn.m_spawnPointUI.transform);
 		spawn.m_spawnPointUI.m_previewWave.name = "PreviewWave";
-		spawn.m_queenEggs = Add<QueenAntEggs>(go);
+		spawn.m_queenEggs = Build.Add<QueenAntEggs>(go);
 		RuntimeAnimatorController egg = new RuntimeAnimatorController { name = "QueenAntEgg" };
 		egg.AddParameter(nameof(AnimTriggers.eggHatch), Trigger);
 		AnimatorState unhatched = egg.AddState("egg", new AnimationClip { name = "egg", length = 0.5f, isLooping = true });

@@ -29,7 +29,7 @@ public static class Master
 		gs.m_runMode = Setup.RunMode;
 		gs.m_debuggingEnabled = Setup.DebuggingEnabled;
 		gs.m_checkForUpdates = Setup.CheckForUpdates;
-		gs.m_postLevelSurveysEnabled = gs.m_eventDemoScoreAttack = true;
+		gs.m_postLevelSurveysEnabled = true;
 		gs.m_gameSettings = new ProtoClasses.GameSettingsProto();
 		gs.m_debugSettings = new DebugSettings();
 		gs.m_testScreenshotResolutions = new List<ScreenshotResolutions>();

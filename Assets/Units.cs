@@ -27,11 +27,11 @@ public static class Units
 		s_circleRange = Range("RangeIndicator", RangeIndicatorType.circle);
 		s_boxRange = Range("LaneIndicator", RangeIndicatorType.box);
 		s_tower = Controller("Tower", 0.25f, new[] { "fire" });
-		PathingTest = Engine.BuildPrefab("PathingTest", g => Add<StructureUnit>(g).m_blocksPathing = true).GetComponent<StructureUnit>();
+		PathingTest = Engine.BuildPrefab("PathingTest", g => Build.Add<StructureUnit>(g).m_blocksPathing = true).GetComponent<StructureUnit>();
 
 		Cake = Structure<StructureUnit>("Cake", PlacementMode.grid, false, "Cake", 0, 0, "", s =>
 		{
-			Cake cake = Add<Cake>(s.gameObject);
+			Cake cake = Build.Add<Cake>(s.gameObject);
 			cake.m_damageStates = new[] { Art.Sprite("CakeBitten"), Art.Sprite("CakeHalf"), Art.Sprite("CakeCrumbs") };
 			cake.m_cakeSliceTrigger = AnimTriggers.grabSlice;
 			s.m_animator = Animate(s, Controller("Cake", 0, new string[0]));
@@ -51,14 +51,14 @@ public static class Units
 		});
 		Wheat = Structure<StructureUnit>("Wheat", PlacementMode.grid, true, "Structure", 0, 0, "", s =>
 		{
-			Add<Harvestable>(s.gameObject).m_resourceValue = new Resources(-1, 5);
+			Build.Add<Harvestable>(s.gameObject).m_resourceValue = new Resources(-1, 5);
 			s.m_animator = Animate(s, Controller("Wheat", 0, new string[0]));
 			Command<CommandBreakHarvestable>(s, "Commands/Harvest");
 			Cancel(s);
 		});
 		Carrot = Structure<StructureUnit>("Carrot", PlacementMode.grid, true, "Wall", 0, 0, "", s =>
 		{
-			Add<Breakable>(s.gameObject);
+			Build.Add<Breakable>(s.gameObject);
 			s.m_animator = Animate(s, Controller("Carrot", 0, new string[0]));
 			Command<CommandBreakCarrot>(s, "Commands/Chop");
 			Cancel(s);
@@ -86,7 +86,7 @@ public static class Units
 				a.m_targetType = TargetTypes.point;
 				a.m_range = 6;
 				a.m_projectile = melon;
-				a.m_projectileProps = Props(ProjectileType.parabolic, 6, 20, 1.5f, false);
+				a.m_projectileProps = Props(ProjectileType.parabolic, 6, 20, 1.5f, false, DamageType.ability);
 				a.m_cooldown = 12;
 			});
 		ProjectileUnit cleaver = Projectile<ProjectileUnit>("CleaverProjectile");
@@ -95,7 +95,7 @@ public static class Units
 			{
 				t.m_targetPriority = TowerTargetPriority.highestHP;
 				a.m_projectile = cleaver;
-				a.m_projectileProps = Props(ProjectileType.melee, 1, 30, 0, false);
+				a.m_projectileProps = Props(ProjectileType.melee, 1, 30, 0, false, DamageType.ability);
 				a.m_cooldown = 8;
 			});
 		ProjectileProps carrot = Props(ProjectileType.homing, 7, 5);
@@ -112,7 +112,7 @@ public static class Units
 				a.m_initialTargetDistance = 2;
 				a.m_delayBetweenLaunches = 0.1f;
 				a.m_projectile = Projectile<ProjectileUnit>("CarrotMissile");
-				a.m_projectileProps = Props(ProjectileType.macrossHoming, 7, 8);
+				a.m_projectileProps = Props(ProjectileType.macrossHoming, 7, 8, 0, true, DamageType.ability);
 				a.m_projectileProps.m_macrossFlightTimeBeforeRedirect = 0.25f;
 				a.m_cooldown = 12;
 			});
@@ -134,7 +134,7 @@ public static class Units
 			Buff("HeavyPin", b => b.m_damageMultiplier = 1.5f), (t, a) =>
 			{
 				a.m_projectile = doughball;
-				a.m_projectileProps = Props(ProjectileType.straightLine, 5, 10, 0, false);
+				a.m_projectileProps = Props(ProjectileType.straightLine, 5, 10, 0, false, DamageType.ability);
 				a.m_projectileProps.m_dealDamageOnCollision = true;
 				foreach ((string name, FVector2 facing) in new[] { ("Up", FVector2.up), ("Right", FVector2.right), ("Down", FVector2.down), ("Left", FVector2.left) })
 				{
@@ -149,7 +149,7 @@ public static class Units
 			w.m_abilitySound = Art.Sound("Peck");
 			string[] jobs = { "hammer", "mallet", "sickle", "peck" };
 			RuntimeAnimatorController c = Controller("Worker", 0, jobs);
-			TriggerSoundFromAnim sounds = Add<TriggerSoundFromAnim>(w.gameObject);
+			TriggerSoundFromAnim sounds = Build.Add<TriggerSoundFromAnim>(w.gameObject);
 			for (int i = 0; i < jobs.Length; i++)
 			{
 				sounds.m_sounds.Add(Art.Sound(jobs[i]));
@@ -191,25 +191,6 @@ public static class Units
 		player.m_pathingTestUnit = PathingTest;
 	}
 
-	// Adds a component with its serialised lists and [Serializable] fields made, as Unity does for a component in an asset.
-	static T Add<T>(GameObject go) where T : MonoBehaviour
-	{
-		T c = go.AddComponent<T>();
-		for (Type t = typeof(T); t != typeof(MonoBehaviour); t = t.BaseType)
-		{
-			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			{
-				Type ft = f.FieldType;
-				if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute)) && f.GetValue(c) == null
-					&& (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) || ft.IsClass && ft.IsDefined(typeof(SerializableAttribute), false) && ft.Assembly == typeof(FixedPoint).Assembly))
-				{
-					f.SetValue(c, Activator.CreateInstance(ft));
-				}
-			}
-		}
-		return c;
-	}
-
 	static Transform Child(Component parent, string name)
 	{
 		Transform t = new GameObject(name).transform;
@@ -229,9 +210,9 @@ public static class Units
 		T unit = null;
 		Engine.RegisterResource("Prefabs/Units/" + id, Engine.BuildPrefab(id, g =>
 		{
-			unit = Add<T>(g);
+			unit = Build.Add<T>(g);
 			unit.m_id = id;
-			unit.m_circleCollider = Add<SyncColliderCircle>(g);
+			unit.m_circleCollider = Build.Add<SyncColliderCircle>(g);
 			unit.m_circleCollider.m_radius = radius;
 			unit.m_spriteRenderer = Child(unit, "Sprite").gameObject.AddComponent<SpriteRenderer>();
 			unit.m_spriteRenderer.sprite = Art.Sprite(id);
@@ -270,7 +251,7 @@ public static class Units
 		StructureUnit tower = Structure<StructureUnit>(id, lane ? PlacementMode.rollingPin : PlacementMode.onTowerMount, false, lane ? "RollingPin" : "Structure",
 			gold, 1, hotkey, s =>
 		{
-			Tower t = Add<Tower>(s.gameObject);
+			Tower t = Build.Add<Tower>(s.gameObject);
 			t.m_structureUnit = s;
 			t.m_projectile = projectile;
 			t.m_projectileProps = props;
@@ -282,11 +263,11 @@ public static class Units
 			t.m_launchPointTransform = Child(t.m_rotationTransform, "LaunchPoint");
 			t.m_launchPointTransform.localPosition = new Vector3(0, 0.25f, 0);
 			GameObject scan = Child(s, "Scan").gameObject;
-			t.m_scanCollider = lane ? Add<SyncColliderBox>(scan) : Add<SyncColliderCircle>(scan);
+			t.m_scanCollider = lane ? Build.Add<SyncColliderBox>(scan) : Build.Add<SyncColliderCircle>(scan);
 			t.m_rangeIndicatorPrefab = lane ? s_boxRange : s_circleRange;
 			t.m_fireAnimationStartSound = s_fire;
 			s.m_animator = Animate(s, s_tower);
-			A a = Add<A>(s.gameObject);
+			A a = Build.Add<A>(s.gameObject);
 			a.m_cooldown = 10;
 			a.m_targetingCursor = CursorTypes.normal;
 			a.m_targetingSprite = Art.Sprite(id + "Targeting");
@@ -337,21 +318,21 @@ public static class Units
 		d.m_rotationalDecelerationPerLoop = 5;
 	}
 
-	static ProjectileProps Props(ProjectileType type, float speed, int damage, float radius = 0, bool flying = true) => new ProjectileProps
+	static ProjectileProps Props(ProjectileType type, float speed, int damage, float radius = 0, bool flying = true, DamageType kind = DamageType.normal) => new ProjectileProps
 	{
-		m_projectileType = type, m_speed = speed, m_damage = damage, m_damageRadius = radius, m_hitsFlying = flying,
+		m_projectileType = type, m_speed = speed, m_damage = damage, m_damageRadius = radius, m_hitsFlying = flying, m_damageType = kind,
 	};
 
 	static StructureBuff Buff(string id, Action<StructureBuff> set) => Engine.BuildPrefab(id, g =>
 	{
-		StructureBuff b = Add<StructureBuff>(g);
+		StructureBuff b = Build.Add<StructureBuff>(g);
 		b.m_id = id;
 		set(b);
 	}).GetComponent<StructureBuff>();
 
 	static EnemyBuff Slow(string id, float speed, float seconds, bool stun = false) => Engine.BuildPrefab(id, g =>
 	{
-		EnemyBuff b = Add<EnemyBuff>(g);
+		EnemyBuff b = Build.Add<EnemyBuff>(g);
 		b.m_id = id;
 		b.m_speedFactor = speed;
 		b.m_duration = seconds;
@@ -366,7 +347,7 @@ public static class Units
 
 	static T Command<T>(Component on, string tooltip) where T : Command
 	{
-		T c = Add<T>(on.gameObject);
+		T c = Build.Add<T>(on.gameObject);
 		c.m_tooltip = tooltip;
 		c.m_icon = Art.Sprite(tooltip);
 		return c;
@@ -389,7 +370,7 @@ public static class Units
 	// An upgrade costs an egg (its worker) and spice.
 	static void Upgrade(StructureUnit s, StructureBuff buff, int spice)
 	{
-		UpgradeData data = Add<UpgradeData>(s.gameObject);
+		UpgradeData data = Build.Add<UpgradeData>(s.gameObject);
 		data.m_id = buff.m_id;
 		data.m_cost = new Resources(1, 0, spice);
 		data.m_buff = buff;

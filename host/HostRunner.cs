@@ -29,7 +29,10 @@ public class HostRunner : IDisposable
 	readonly bool m_debug;
 	StringBuilder m_printed;
 	GameObject m_hover;
-	bool m_quit;
+	bool m_quit, m_quitSent;
+
+	// Explicit, so the defaults above are read before the first run changes them.
+	static HostRunner() { }
 
 	public HostRunner(string data = null, string server = null, string runMode = null, bool debug = false, string resources = null)
 	{
@@ -170,11 +173,13 @@ public class HostRunner : IDisposable
 
 	static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);
 
+	// A quit asked for between frames (a Quit button) still gets the frame that sends OnApplicationQuit.
 	void Frames(int count)
 	{
-		for (int i = 0; i < count && !Engine.QuitRequested; i++)
+		for (int i = 0; i < count && !m_quitSent; i++)
 		{
 			Engine.Frame(C_FRAME);
+			m_quitSent = Engine.QuitRequested;
 		}
 	}
 
@@ -187,20 +192,24 @@ public class HostRunner : IDisposable
 		Frames(1);
 	}
 
+	// NAME, or modifiers held with it: LeftControl+NAME.
 	void Key(string name)
+	{
+		Action<bool>[] keys = name.Split('+').Select(KeySetter).ToArray();
+		Press(down => Array.ForEach(keys, set => set(down)));
+	}
+
+	static Action<bool> KeySetter(string name)
 	{
 		if (C_BUTTONS.Contains(name) || Regex.IsMatch(name, "^Building[0-9]+$"))
 		{
-			Press(down => Input.SetButton(name, down));
+			return down => Input.SetButton(name, down);
 		}
-		else if (Enum.TryParse(name, true, out KeyCode key) && key != KeyCode.None)
+		if (Enum.TryParse(name, true, out KeyCode key) && key != KeyCode.None)
 		{
-			Press(down => Input.SetKey(key, down));
+			return down => Input.SetKey(key, down);
 		}
-		else
-		{
-			throw new HostError("unknown key: " + name);
-		}
+		throw new HostError("unknown key: " + name);
 	}
 
 	// Moves the mouse onto the world at world coordinates X Y: the pointer leaves the UI.
