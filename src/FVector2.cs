@@ -147,7 +147,7 @@ public class FVector2 {
         return new FVector2(coords);
     }
 
-    //EXPLICIT CONVERSIONS
+    //CONVERSIONS TO UNITY VECTORS AND GRID COORDS
 
     public static implicit operator Vector2(FVector2 vector) {
         return new Vector2((float)vector.x, (float)vector.y);

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using System.Text.Json;
 using System.Threading;
+using ProtoClasses;
 using UnityEngine;
 using Xunit;
 
@@ -32,10 +33,10 @@ public class ServerTests : IDisposable
 	}
 
 	// A boot of the game on the test's data folder.
-	void Boot(string server, string runMode = "standalone")
+	void Boot(string server, string runMode = "standalone", bool debug = false)
 	{
 		m_runner?.Dispose();
-		m_runner = new HostRunner(Path.Combine(m_dir, "data"), server, runMode);
+		m_runner = new HostRunner(Path.Combine(m_dir, "data"), server, runMode, debug);
 		m_runner.Start();
 	}
 
@@ -88,10 +89,10 @@ public class ServerTests : IDisposable
 	}
 
 	// A play session then its score, as GameSystem.UploadPlaySessionData and UploadScoreData post them.
-	void SubmitScore(string user, string level, int score)
+	void SubmitScore(string user, string level, int score, string debuggingEnabled = "0")
 	{
 		string answer = Post("playSessionSubmit.php", ("action", "PlaySessionSubmit"), ("userID", user), ("levelName", level),
-			("demoMode", "0"), ("debuggingEnabled", "0"), ("levelVersionNumber", "1"));
+			("demoMode", "0"), ("debuggingEnabled", debuggingEnabled), ("levelVersionNumber", "1"));
 		string session = answer.Split('|')[1];
 		string action = Util.Encrypt("ScoreSubmit", GameConstants.C_SCORES_BASE_64_KEY, out string iv);
 		string Encrypted(string text) => Util.EncryptWithExistingIV(text, GameConstants.C_SCORES_BASE_64_KEY, iv);
@@ -202,5 +203,233 @@ public class ServerTests : IDisposable
 			Environment.CurrentDirectory = cwd;
 			Setup.CheckForUpdates = false;
 		}
+	}
+
+	string Data(string path) => Path.Combine(m_dir, "data", path);
+
+	static SaveGameProto Save(string file) => ProtoBuf.Serializer.Deserialize<SaveGameProto>(new MemoryStream(File.ReadAllBytes(file)));
+
+	void Debug(string control)
+	{
+		Run("key DebugMenu");
+		Run("click DebugPanel/" + control);
+		Run("click DebugPanel/CloseButton");
+	}
+
+	// Game time, unpaced, until done holds.
+	void PlayUntil(Func<bool> done, string what)
+	{
+		for (int i = 0; !done(); i++)
+		{
+			Assert.True(i < 1000, what);
+			Run("frames 30");
+		}
+	}
+
+	// The world map once faded in, the level's node clicked: the popup.
+	string OpenOnMap(string level)
+	{
+		Run("wait 3");
+		Run("click World1/" + level);
+		return Run("screen");
+	}
+
+	// A level played from the world map, fresh (day 1), its cake placed at 9 4.
+	void PlayFromMap(string level)
+	{
+		OpenOnMap(level);
+		Run("click MapNodePopupPanel/PlayResumeButton");
+		Run("wait 2");
+		Assert.Equal((level, 1, true), (GameSystem.Get().m_activeLevelID, GameSystem.Get().m_currentDay, GameSystem.Get().m_isDay));
+		Run("key PlaceCake");
+		Run("mouse 9 4");
+		Run("tap 9 4");
+	}
+
+	// Ready each day until that day.
+	void NightsUntil(int day)
+	{
+		GameSystem game = GameSystem.Get();
+		for (int i = 0; game.m_currentDay < day; i++)
+		{
+			Assert.True(i < 2000, "the nights do not end");
+			if (game.m_isDay)
+			{
+				Run("click ReadyDefendButton");
+			}
+			Run("frames 30");
+		}
+	}
+
+	// Level01 won (one star: the cake is invulnerable, creeps take slices and go) up to its first victory popup, the survey; on the last day a wall
+	// topped by a strawberry shooter at each of lastDayTowers.
+	void WinLevel01(params (int x, int y)[] lastDayTowers)
+	{
+		PlayFromMap("Level01");
+		Debug("CakeInvulnerableCheckbox");
+		NightsUntil(4);
+		Run("wait 2");
+		foreach ((int x, int y) in lastDayTowers)
+		{
+			foreach (string button in new[] { "BuildingButton1", "BuildingButton2" })
+			{
+				Run("mouse 13.5 7.5");
+				Run("click " + button);
+				Run($"mouse {x} {y}");
+				Run($"tap {x} {y}");
+			}
+		}
+		NightsUntil(5);
+		PlayUntil(() => UISystem.Get().m_postLevelSurveyPanel.GetVisibleInHierarchy(), "no victory");
+	}
+
+	string VictoryPanelAfterSkippingTheSurvey()
+	{
+		Run("click PostLevelSurveyPanel/SkipButton");
+		UntilOnScreen("VictoryDefeatPanel/PlayEndlessButton");
+		return Run("screen");
+	}
+
+	// The replay save (the session's id, the day after the last) is what score attack starts from; without the server there is neither.
+	[Fact]
+	public void WonLevelUploadsItsSessionWithSaveAndScreenshotAndKeepsItsReplayForScoreAttackFromTheMapButNotWithoutTheServer()
+	{
+		Boot(m_url, "debug", true);
+		WinLevel01();
+		Until(() => File.Exists(Data(GameConstants.C_REPLAY_SAVE_DIR + "Level01")));
+		Dictionary<string, string> session = Assert.Single(Kept("sessions"));
+		Assert.Equal(("Level01", "1", PlayerProgress.GetUserID()), (session["levelName"], session["victoryLevel"], session["userID"]));
+		string sessions = Path.Combine(m_dir, "server", "sessions");
+		SaveGameProto uploaded = Save(Path.Combine(sessions, session["saveFile"]));
+		Assert.Equal("Level01", uploaded.m_levelName);
+		Assert.Contains(uploaded.m_gameStates, s => s.m_currentDay == 5 && s.m_isDay);
+		Assert.Equal(new byte[] { 0xFF, 0xD8 }, File.ReadAllBytes(Path.Combine(sessions, session["screenshot"]))[..2]);
+		Assert.Equal(int.Parse(session["id"]), Save(Data(GameConstants.C_REPLAY_SAVE_DIR + "Level01")).m_playSessionDataID);
+		Assert.Contains("VictoryDefeatPanel/PlayEndlessButton image=none [Button]", VictoryPanelAfterSkippingTheSurvey());
+		Run("click VictoryDefeatPanel/WorldMapButton");
+		Assert.Contains("MapNodePopupPanel/ReplayButton image=none [Button]", OpenOnMap("Level01"));
+		Run("click MapNodePopupPanel/ReplayButton");
+		PlayUntil(() => GameSystem.Get().m_endlessMode, "no score attack");
+		Assert.Equal(("Level01", 5), (GameSystem.Get().m_activeLevelID, GameSystem.Get().m_currentDay));
+		Assert.Empty(m_runner.Errors);
+
+		m_runner.Dispose();
+		Directory.Delete(Data(""), true);
+		Boot(HostRunner.C_NO_SERVER, "debug", true);
+		WinLevel01();
+		VictoryPanelAfterSkippingTheSurvey();
+		Run("click VictoryDefeatPanel/PlayEndlessButton");
+		Assert.False(GameSystem.Get().m_endlessMode);
+		Assert.False(File.Exists(Data(GameConstants.C_REPLAY_SAVE_DIR + "Level01")));
+		Run("click VictoryDefeatPanel/WorldMapButton");
+		Assert.Contains("MapNodePopupPanel/ReplayButton image=none [Button not interactable]", OpenOnMap("Level01"));
+		Assert.Empty(m_runner.Errors);
+	}
+
+	// Only worms drop spice, and only the endless XML sends them here; the two towers kill one. The board's rows are the server's.
+	[Fact]
+	public void EndlessModeAfterAWinScoresWithSpiceUntilTheCakeIsGoneThenSubmitsScoreAndVanityNameAndTriesAgainFromTheReplay()
+	{
+		SubmitScore("best", "Level01", 100000, "1");
+		SubmitScore("worst", "Level01", 1, "1");
+		Boot(m_url, "debug", true);
+		WinLevel01((3, 3), (3, 5));
+		VictoryPanelAfterSkippingTheSurvey();
+		Until(() => GameSystem.Get().m_playSessionDataID != -1);
+		Run("click VictoryDefeatPanel/PlayEndlessButton");
+		Debug("CakeInvulnerableCheckbox");
+		Assert.True(GameSystem.Get().m_endlessMode);
+		List<SpiceUnit> spice = UnitSystem.Get().m_activeSpiceUnits;
+		PlayUntil(() => spice.Count > 0, "no worm dropped spice");
+		string at = FormattableString.Invariant($"{spice[0].transform.position.x} {spice[0].transform.position.y}");
+		Run("mouse " + at);
+		Run("tap " + at);
+		Run("tap " + at);
+		string screen = Run("screen");
+		Assert.Contains("ScorePanel/ScorePerSecondLabel \"+12/s\"", screen);
+		Assert.Contains("ScorePanel/SpiceLabel \"1.25x\"", screen);
+		int scoreAtSpice = ScoreSystem.Get().m_score;
+		PlayUntil(() => UISystem.Get().m_endlessModeOverPanel.GetVisibleInHierarchy(), "the cake stays");
+		Assert.Equal(0, UnitSystem.Get().m_cakeUnit.m_currentHP);
+		int score = ScoreSystem.Get().m_score;
+		Assert.True(score > scoreAtSpice);
+		Until(() => Kept("scores").Count == 3);
+		Dictionary<string, string> kept = Kept("scores")[2];
+		Assert.Equal((PlayerProgress.GetUserID(), score.ToString(), GameSystem.Get().m_playSessionDataID.ToString()), (kept["userID"], kept["score"], kept["playSessionEntry"]));
+		string row = "EndlessModeOverPanel/Leaderboard/LeaderboardEntry(Clone)[1]/";
+		UntilOnScreen(row + "ScoreLabel \"" + score.ToString("N0", GameStrings.m_cultureInfo) + "\"");
+		Assert.Contains(row + "RankLabel \"2\"", Run("screen"));
+
+		Run("type EndlessModeOverPanel/PlayerNameEditBox Baker");
+		Run("click EndlessModeOverPanel/OkButton");
+		UntilOnScreen(row + "NameLabel \"Baker\"");
+		Assert.Equal(("Baker", PlayerProgress.GetUserID()), (Kept("names")[0]["vanityName"], Kept("names")[0]["userID"]));
+		Assert.DoesNotContain("EndlessModeOverPanel/PlayerNameEditBox", Run("screen"));
+
+		Run("click EndlessModeOverPanel/TryAgainButton");
+		PlayUntil(() => GameSystem.Get().m_endlessMode && !GameSystem.Get().m_isDay && UnitSystem.Get().m_cakeUnit.m_currentHP == 10, "no score attack from the replay");
+		Assert.Equal(5, GameSystem.Get().m_currentDay);
+		Assert.DoesNotContain("EndlessModeOverPanel", Run("screen"));
+		Assert.Empty(m_runner.Errors);
+
+		// At each boot the server is asked whether it knows the player's name; one it has lost is asked for again.
+		Boot(m_url, "debug", true);
+		Pace(60);
+		Assert.Equal("Baker", PlayerProgress.GetVanityName());
+		File.Delete(Path.Combine(m_dir, "server", "names", "names.jsonl"));
+		Boot(m_url, "debug", true);
+		Until(() => PlayerProgress.GetVanityName() == "");
+	}
+
+	// Surveys are asked once a level; "don't ask again" stops them for the next level too.
+	[Fact]
+	public void PostLevelSurveyAfterAVictoryIsKeptWithItsSessionAndDontAskAgainSkipsItOnTheNextLevel()
+	{
+		Boot(m_url, "debug", true);
+		PlayFromMap("Level01");
+		Debug("VictoryButton");
+		UntilOnScreen("PostLevelSurveyPanel/SurveyControls/SubmitButton");
+		Assert.DoesNotContain("VictoryDefeatPanel", Run("screen"));
+		Until(() => GameSystem.Get().m_playSessionDataID != -1);
+		Run("click PostLevelSurveyPanel/SurveyControls/Star4");
+		Run("click PostLevelSurveyPanel/SurveyControls/TooHardRadio");
+		Run("type PostLevelSurveyPanel/SurveyControls/CommentsEditBox More walls please");
+		Run("click PostLevelSurveyPanel/SurveyControls/DontShowMeThisCheckbox");
+		Run("click PostLevelSurveyPanel/SurveyControls/SubmitButton");
+		UntilOnScreen("VictoryDefeatPanel/WorldMapButton");
+		Assert.DoesNotContain("PostLevelSurveyPanel", Run("screen"));
+		Dictionary<string, string> survey = Assert.Single(Kept("surveys"));
+		Assert.Equal((GameSystem.Get().m_playSessionDataID.ToString(), "4", "3", "More walls please"), (survey["playSessionEntry"], survey["fun"], survey["difficulty"], survey["comments"]));
+
+		Run("click VictoryDefeatPanel/WorldMapButton");
+		PlayFromMap("Level04");
+		Debug("VictoryButton");
+		UISystem ui = UISystem.Get();
+		PlayUntil(() => ui.m_victoryDefeatPanel.GetVisibleInHierarchy() || ui.m_postLevelSurveyPanel.GetVisibleInHierarchy(), "no victory");
+		Assert.False(ui.m_postLevelSurveyPanel.GetVisibleInHierarchy());
+		Assert.Empty(m_runner.Errors);
+	}
+
+	// The save sent is the level's as played so far: here up to the first night, the cake placed.
+	[Fact]
+	public void BugReportSentFromALevelCarriesItsSave()
+	{
+		Boot(m_url, "debug", true);
+		PlayFromMap("Level01");
+		Run("wait 1");
+		Run("click ReadyDefendButton");
+		Run("wait 1");
+		Run("click GameSystem/UI/SettingsButton");
+		Run("click SettingsPanel/BugReportButton");
+		Run("type BugReportPanel/SubjectEditBox Ants too fast");
+		Run("click BugReportPanel/SendButton");
+		UntilOnScreen("BugReportSubmissionCompletePanel/OkButton");
+		Dictionary<string, string> bug = Assert.Single(Kept("bugs"));
+		SaveGameProto save = Save(Path.Combine(m_dir, "server", "bugs", bug["saveFile"]));
+		Assert.Equal("Level01", save.m_levelName);
+		GameStateProto night = save.m_gameStates.Last();
+		Assert.Equal((1, false), (night.m_currentDay, night.m_isDay));
+		Assert.Contains(night.m_units, u => u.m_unitID == "Cake");
+		Assert.Empty(m_runner.Errors);
 	}
 }
