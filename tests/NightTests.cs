@@ -7,25 +7,11 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 // A level's nights as a player plays them through the host: waves, towers and cake slices; the creeps' own behaviour; spice; victory and defeat.
-public class NightTests : IDisposable
+public class NightTests : HostTests
 {
-	readonly string m_dir = Path.Combine(Path.GetTempPath(), "NightTests", Guid.NewGuid().ToString("N"));
-	readonly List<HostRunner> m_runs = new List<HostRunner>();
 	HostRunner m_game;
 
-	public void Dispose()
-	{
-		m_runs.ForEach(r => r.Dispose());
-		Engine.Reset();
-		if (Directory.Exists(m_dir))
-		{
-			Directory.Delete(m_dir, true);
-		}
-	}
-
 	string Run(string command) => m_game.Run(command);
-
-	void NoErrors() => Assert.All(m_runs, r => Assert.Empty(r.Errors));
 
 	// A debug run on this test's data folder, in that level on day 1 with the debug panel open. Waves, if given, are the level's
 	// spawn XML instead of its own: night 1 brings one of each swarm in turn ("Name", or "Name:seconds" before the next).
@@ -52,11 +38,7 @@ public class NightTests : IDisposable
 					"<SpawnWave count=\"1\" spawnDelay=\"1\" waveDelay=\"" + (w.Length > 1 ? w[1] : "2") + "\" swarmPattern=\"" + w[0] + "\"/>")) +
 				"</SpawnNight></SpawnPoint></SpawnPoints>");
 		}
-		m_runs.ForEach(r => r.Dispose());
-		m_game = new HostRunner(Path.Combine(m_dir, "data"), null, "debug", true, resources);
-		m_runs.Add(m_game);
-		m_game.Start();
-		Run("wait 3");
+		m_game = Boot(Path.Combine(m_dir, "data"), "debug", true, resources);
 		Run("key DebugMenu");
 		Run("click LevelSelectList/ContentPanel/ListButton(Clone)[" + GameSystem.Get().m_levelList.FindIndex(l => l.m_id == level) + "]");
 		Run("wait 2");

@@ -9,30 +9,12 @@ using Xunit;
 
 // Level scripts and tutorials (job 11), and resume saves, the time rewinder and debug saves with their list (job 14), played through the host.
 // Maps are 12x8 (Assets/LevelScenes.cs): the cake goes at 9 4; a building button places where the mouse is, so it is clicked with the mouse off the grid.
-public class ScriptsAndSavesTests : IDisposable
+public class ScriptsAndSavesTests : HostTests
 {
-	readonly string m_data = Path.Combine(Path.GetTempPath(), "ScriptsAndSavesTests", Guid.NewGuid().ToString("N"));
-	readonly List<HostRunner> m_runs = new List<HostRunner>();
 	HostRunner m_game;
 
-	public void Dispose()
-	{
-		m_runs.ForEach(r => r.Dispose());
-		Engine.Reset();
-		if (Directory.Exists(m_data))
-		{
-			Directory.Delete(m_data, true);
-		}
-	}
-
-	// A new debug run of the game on this test's data folder (it starts on the world map); earlier runs stop listening to the log.
-	void Boot()
-	{
-		m_runs.ForEach(r => r.Dispose());
-		m_runs.Add(m_game = new HostRunner(m_data, null, "debug", true));
-		m_game.Start();
-		Run("wait 3");
-	}
+	// A new debug run of the game on this test's data folder (it starts on the world map).
+	void Boot() => m_game = Boot(m_dir, "debug", true);
 
 	string Run(string line)
 	{
@@ -42,8 +24,6 @@ public class ScriptsAndSavesTests : IDisposable
 	}
 
 	void Runs(params string[] lines) => Array.ForEach(lines, l => Run(l));
-
-	void NoErrors() => Assert.All(m_runs, r => Assert.Empty(r.Errors));
 
 	static GameSystem Game => GameSystem.Get();
 
@@ -321,7 +301,7 @@ public class ScriptsAndSavesTests : IDisposable
 		Place(C_WALL, 6.5f, 5.5f);
 
 		Runs("key DebugMenu", "type DebugPanel/SaveNameEditBox mysave", "click DebugPanel/SaveButton");
-		Assert.True(File.Exists(Path.Combine(m_data, GameConstants.C_SAVE_DIR, "mysave")));
+		Assert.True(File.Exists(Path.Combine(m_dir, GameConstants.C_SAVE_DIR, "mysave")));
 		Run("click " + SaveButton("mysave"));
 		Assert.Contains("SaveSelectList/DayCountLabel \"1/2\"", Run("screen"));
 

@@ -7,33 +7,10 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 // The start as a player reaches it through the host: boot, splash screen, settings, world map, almanac, credits and debug tools.
-public class StartTests : IDisposable
+public class StartTests : HostTests
 {
-	readonly string m_data = Path.Combine(Path.GetTempPath(), "StartTests", Guid.NewGuid().ToString("N"));
-	readonly List<HostRunner> m_runs = new List<HostRunner>();
 
-	public void Dispose()
-	{
-		m_runs.ForEach(r => r.Dispose());
-		Engine.Reset();
-		if (Directory.Exists(m_data))
-		{
-			Directory.Delete(m_data, true);
-		}
-	}
-
-	// A new run of the game on this test's data folder, three seconds after the first scene; earlier runs stop listening to the log.
-	HostRunner Boot(string runMode = null, bool debug = false)
-	{
-		m_runs.ForEach(r => r.Dispose());
-		HostRunner run = new HostRunner(m_data, null, runMode, debug);
-		m_runs.Add(run);
-		run.Start();
-		run.Run("wait 3");
-		return run;
-	}
-
-	void NoErrors() => Assert.All(m_runs, r => Assert.Empty(r.Errors));
+	HostRunner Boot(string runMode = null, bool debug = false) => Boot(m_dir, runMode, debug);
 
 	static string Scene => SceneManager.GetActiveScene().name;
 
@@ -42,7 +19,7 @@ public class StartTests : IDisposable
 
 	static string Label(string screen, string path) => Regex.Match(screen, "(?m)" + Regex.Escape(path) + " \"(.*)\"").Groups[1].Value;
 
-	byte[] Data(string file) => File.ReadAllBytes(Path.Combine(m_data, file));
+	byte[] Data(string file) => File.ReadAllBytes(Path.Combine(m_dir, file));
 
 	[Fact]
 	public void BootReachesTheSplashScreenWithItsVersionAndWritesSettingsProgressAndLeaderboard()

@@ -8,35 +8,20 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 // The designer and debug tools and the demo run modes, driven through the host: wave editor, balance tests, debug panel and keys, demos.
-public class ToolsAndDemoTests : IDisposable
+public class ToolsAndDemoTests : HostTests
 {
-	readonly string m_dir = Path.Combine(Path.GetTempPath(), "ToolsAndDemoTests", Guid.NewGuid().ToString("N"));
 	readonly string m_cwd = Environment.CurrentDirectory;
-	readonly List<HostRunner> m_runs = new List<HostRunner>();
 
 	string Data => Path.Combine(m_dir, "data");
 
-	public void Dispose()
+	public override void Dispose()
 	{
 		Environment.CurrentDirectory = m_cwd;
-		m_runs.ForEach(r => r.Dispose());
-		Engine.Reset();
-		if (Directory.Exists(m_dir))
-		{
-			Directory.Delete(m_dir, true);
-		}
+		base.Dispose();
 	}
 
-	// A run of the game with debugging on, in that run mode, on the test's data folder; earlier runs stop listening to the log.
-	HostRunner Boot(string runMode)
-	{
-		m_runs.ForEach(r => r.Dispose());
-		HostRunner run = new HostRunner(Data, null, runMode, true);
-		m_runs.Add(run);
-		run.Start();
-		run.Run("wait 3");
-		return run;
-	}
+	// A run of the game with debugging on, in that run mode, on the test's data folder.
+	HostRunner Boot(string runMode) => Boot(Data, runMode, true);
 
 	// The game's files written relative to the working folder go to the test's folder (after the boot has found the resources).
 	string Work()
@@ -46,8 +31,6 @@ public class ToolsAndDemoTests : IDisposable
 		Environment.CurrentDirectory = work;
 		return work;
 	}
-
-	void NoErrors() => Assert.All(m_runs, r => Assert.Empty(r.Errors));
 
 	static string Scene => SceneManager.GetActiveScene().name;
 
