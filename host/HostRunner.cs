@@ -18,6 +18,7 @@ public class HostRunner : IDisposable
 	static readonly string s_defaultData = Engine.PersistentDataPath;
 	static readonly RunMode s_defaultRunMode = Setup.RunMode;
 	static readonly bool s_defaultDebug = Setup.DebuggingEnabled;
+	static readonly bool s_defaultCheckForUpdates = Setup.CheckForUpdates;
 
 	/// Everything logged (Debug, errors) and printed by commands, in order; Errors holds the Error, Assert and Exception messages.
 	public readonly StringBuilder Output = new StringBuilder();
@@ -26,7 +27,7 @@ public class HostRunner : IDisposable
 
 	readonly string m_data, m_server, m_resources;
 	readonly RunMode m_runMode;
-	readonly bool m_debug;
+	readonly bool m_debug, m_checkForUpdates;
 	StringBuilder m_printed;
 	GameObject m_hover;
 	bool m_quit, m_quitSent;
@@ -34,12 +35,13 @@ public class HostRunner : IDisposable
 	// Explicit, so the defaults above are read before the first run changes them.
 	static HostRunner() { }
 
-	public HostRunner(string data = null, string server = null, string runMode = null, bool debug = false, string resources = null)
+	public HostRunner(string data = null, string server = null, string runMode = null, bool debug = false, string resources = null, bool checkForUpdates = false)
 	{
 		m_data = data;
 		m_server = server ?? C_NO_SERVER;
 		m_runMode = runMode == null ? s_defaultRunMode : Enum.Parse<RunMode>(runMode, true);
 		m_debug = debug || s_defaultDebug;
+		m_checkForUpdates = checkForUpdates || s_defaultCheckForUpdates;
 		m_resources = resources ?? FindResources(Directory.GetCurrentDirectory()) ?? FindResources(AppContext.BaseDirectory);
 		Application.logMessageReceived += OnLog;
 	}
@@ -79,6 +81,7 @@ public class HostRunner : IDisposable
 		WWW.BaseUrl = m_server;
 		Setup.RunMode = m_runMode;
 		Setup.DebuggingEnabled = m_debug;
+		Setup.CheckForUpdates = m_checkForUpdates;
 		Engine.LoadFirstScene(Setup.C_FIRST_SCENE);
 		Frames(2);
 	}

@@ -7,12 +7,17 @@ static class Program
 	static int Main(string[] args)
 	{
 		string data = null, server = null, runMode = null, resources = null, script = null;
-		bool debug = false;
+		bool debug = false, checkForUpdates = false;
 		for (int i = 0; i < args.Length; i++)
 		{
 			if (args[i] == "--debug")
 			{
 				debug = true;
+				continue;
+			}
+			if (args[i] == "--check-updates")
+			{
+				checkForUpdates = true;
 				continue;
 			}
 			string value = i + 1 < args.Length ? args[++i] : null;
@@ -24,11 +29,11 @@ static class Program
 				case "--resources": resources = value; break;
 				case "--script": script = value; break;
 				default:
-					Console.Error.WriteLine("usage: Host [--data DIR] [--server URL] [--run-mode MODE] [--debug] [--resources DIR] [--script FILE] [< commands]");
+					Console.Error.WriteLine("usage: Host [--data DIR] [--server URL] [--run-mode MODE] [--debug] [--check-updates] [--resources DIR] [--script FILE] [< commands]");
 					return 2;
 			}
 		}
-		using HostRunner runner = new HostRunner(data, server, runMode, debug, resources);
+		using HostRunner runner = new HostRunner(data, server, runMode, debug, resources, checkForUpdates);
 		runner.Start();
 		using TextReader input = script != null ? File.OpenText(script) : Console.In;
 		for (string line = input.ReadLine(); line != null && !runner.Done; line = input.ReadLine())

@@ -33,31 +33,22 @@ public class ServerTests : IDisposable
 	}
 
 	// A boot of the game on the test's data folder.
-	void Boot(string server, string runMode = "standalone", bool debug = false)
+	void Boot(string server, string runMode = "standalone", bool debug = false, bool checkForUpdates = false)
 	{
 		m_runner?.Dispose();
-		m_runner = new HostRunner(Path.Combine(m_dir, "data"), server, runMode, debug);
+		m_runner = new HostRunner(Path.Combine(m_dir, "data"), server, runMode, debug, null, checkForUpdates);
 		m_runner.Start();
 	}
 
 	string Run(string command) => m_runner.Run(command);
 
-	// Frames at Unity's real-time pace (the server answers in real time), for a count or until done holds.
-	void Pace(int frames)
-	{
-		for (int i = 0; i < frames; i++)
-		{
-			Run("frames 1");
-			Thread.Sleep(16);
-		}
-	}
-
+	// Frames until done holds, within the few seconds a player would wait.
 	void Until(Func<bool> done)
 	{
 		for (int i = 0; !done(); i++)
 		{
-			Assert.True(i < 1200, "timed out");
-			Pace(1);
+			Assert.True(i < 300, "timed out");
+			Run("frames 1");
 		}
 	}
 
@@ -160,7 +151,7 @@ public class ServerTests : IDisposable
 		Boot(m_url);
 		Until(PlayerProgress.HasUploadedHardwareInfo);
 		Boot(m_url);
-		Pace(120);
+		Run("wait 2");
 		Assert.Single(Kept("hardware"));
 	}
 
@@ -181,17 +172,20 @@ public class ServerTests : IDisposable
 		File.WriteAllText(Path.Combine(game, GameConstants.C_PATCHER_EXE_FILE_WIN), "old patcher");
 		File.WriteAllText(Path.Combine(game, GameConstants.C_PATCHER_DATA_DIR_WIN, "old.dat"), "old data");
 		Environment.CurrentDirectory = game;
-		Setup.CheckForUpdates = true;
 		try
 		{
 			void BootOffersUpdate()
 			{
-				Boot(m_url);
+				Boot(m_url, checkForUpdates: true);
 				UntilOnScreen("VersionLabel \"1.0.0\"");
 				Assert.Contains("SplashScreenPanel/UpdateAvailablePanel/DownloadButton", Run("screen"));
 			}
 			BootOffersUpdate();
 			Run("click UpdateAvailablePanel/DownloadButton");
+			Assert.Matches("SplashScreenPanel/PlayButton .*not interactable", Run("screen"));
+			Run("click SplashScreenPanel/PlayButton");
+			Run("wait 1");
+			Assert.Equal("SplashScreen", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 			Until(() => !Directory.Exists(GameConstants.C_TEMP_DIR) && File.ReadAllText(GameConstants.C_PATCHER_EXE_FILE_WIN) == "new patcher");
 			Assert.Equal(new[] { "new.dat" }, Directory.GetFiles(GameConstants.C_PATCHER_DATA_DIR_WIN).Select(Path.GetFileName));
 			Assert.Equal(2, ProtoIO.LoadObjectFromFile<ProtoClasses.GameSettingsProto>("", GameConstants.C_SETTINGS_FILE).m_lastReleasePatcherDownloadedInt);
@@ -201,7 +195,6 @@ public class ServerTests : IDisposable
 		finally
 		{
 			Environment.CurrentDirectory = cwd;
-			Setup.CheckForUpdates = false;
 		}
 	}
 
@@ -374,7 +367,7 @@ public class ServerTests : IDisposable
 
 		// At each boot the server is asked whether it knows the player's name; one it has lost is asked for again.
 		Boot(m_url, "debug", true);
-		Pace(60);
+		Run("wait 1");
 		Assert.Equal("Baker", PlayerProgress.GetVanityName());
 		File.Delete(Path.Combine(m_dir, "server", "names", "names.jsonl"));
 		Boot(m_url, "debug", true);

@@ -2,7 +2,7 @@
 //   Scenes[name] = builder; LoadFirstScene(name) loads at once, SceneManager.LoadScene at the end of the frame.
 //   BuildPrefab(name, build) / Prefab(go): a hierarchy kept as an asset (no scene, no lifecycle, not found, not unloaded).
 //   RegisterResource(path, asset) and ResourcesRoot (TextAssets) answer Resources.Load/LoadAll.
-//   Frame(dt) runs one frame; Roots lists the live root GameObjects; PersistentDataPath, QuitRequested (set by Application.Quit;
+//   Frame(dt) runs one frame, once the web requests in flight are answered; Roots lists the live root GameObjects; PersistentDataPath, QuitRequested (set by Application.Quit;
 //   at the end of that frame OnApplicationQuit is sent and everything destroyed), ApplicationPause(bool), Reset() for tests.
 // While a scene builder, BuildPrefab or Instantiate runs, lifecycle messages wait until it ends (objects are set up first).
 using System;
@@ -92,6 +92,7 @@ namespace UnityEngine
 
 		public static void Frame(float dt)
 		{
+			WWW.WaitForRequests();
 			Time.s_frame++;
 			Time.s_unscaledDelta = dt;
 			Time.s_unscaled += dt;

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine's legacy WWW/WWWForm: real HTTP on a background task (GET, or multipart/form-data POST with a form).
 // Stand-in member WWW.BaseUrl: when set, replaces every request's scheme, host and port (the path and query are kept).
+// As on a fast network, the engine's next frame waits for the requests in flight (WaitForRequests), so their answers are there then.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,6 +24,7 @@ namespace UnityEngine
 	public class WWW : CustomYieldInstruction
 	{
 		static readonly HttpClient s_client = new HttpClient();
+		static readonly List<Task> s_inFlight = new List<Task>();
 
 		public static string BaseUrl;
 
@@ -42,7 +44,22 @@ namespace UnityEngine
 		public WWW(string url, WWWForm form)
 		{
 			this.url = url;
-			Task.Run(() => Send(form));
+			Task send = Task.Run(() => Send(form));
+			lock (s_inFlight)
+			{
+				s_inFlight.Add(send);
+			}
+		}
+
+		internal static void WaitForRequests()
+		{
+			Task[] sends;
+			lock (s_inFlight)
+			{
+				sends = s_inFlight.ToArray();
+				s_inFlight.Clear();
+			}
+			Task.WaitAll(sends);
 		}
 
 		static string Target(string url)
