@@ -1,8 +1,7 @@
-using UnityEngine;
+using Kongregate;
 
 /// <summary>
-/// The game's wrapper over the Kartridge SDK. No Kartridge user is ever signed in here, so there is
-/// no session: no user name, and stats are logged but not sent.
+/// The game's wrapper over the Kartridge SDK: the user name and stats go through the session the SDK gives at Initialize.
 /// </summary>
 public static class Kartridge
 {
@@ -14,28 +13,33 @@ public static class Kartridge
 	public const string C_STAT_TOTAL_HIGH_SCORE = "total_high_score";
 	public const string C_BUGS_KILLED = "bugs_killed";
 
+	static bool s_hasSession;
+
 	public static void Initialize()
 	{
-		Debug.Log("Kartridge: no user signed in");
+		s_hasSession = KartridgeBindings.KongregateAPI_Initialize(GameConstants.C_KARTRIDGE_GAME_ID);
 	}
 
 	/// <summary>
-	/// Pumps the SDK's events; without a session there are none.
+	/// Pumps the SDK's events.
 	/// </summary>
 	public static void FrameUpdate()
 	{
+		if (s_hasSession)
+			KartridgeBindings.KongregateAPI_Update();
 	}
 
 	/// <summary>
-	/// Null when no user is signed in.
+	/// Null without a session.
 	/// </summary>
 	public static string GetUsername()
 	{
-		return null;
+		return s_hasSession ? KartridgeBindings.KongregateAPI_GetUsername() : null;
 	}
 
 	public static void SubmitStat(string statName, long value)
 	{
-		Debug.Log("Kartridge: stat " + statName + " = " + value + " not sent, no user signed in");
+		if (s_hasSession)
+			KartridgeBindings.KongregateAPI_SubmitStat(statName, value);
 	}
 }

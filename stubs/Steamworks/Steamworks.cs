@@ -1,4 +1,5 @@
-// Stand-in for Steamworks.NET (the calls SteamManager makes): no Steam client is running, so SteamAPI.Init fails and the rest answers as an uninitialised API.
+// Stand-in for Steamworks.NET (the calls SteamManager makes): no Steam client is running and the game was not started through Steam,
+// so RestartAppIfNecessary asks for a relaunch, SteamAPI.Init fails and the rest answers as an uninitialised API.
 using System.Text;
 
 namespace Steamworks
@@ -29,7 +30,7 @@ namespace Steamworks
 	public static class SteamAPI
 	{
 		public static bool Init() => false;
-		public static bool RestartAppIfNecessary(AppId_t unOwnAppID) => false;
+		public static bool RestartAppIfNecessary(AppId_t unOwnAppID) => true;
 		public static void RunCallbacks() { }
 		public static void Shutdown() { }
 	}
