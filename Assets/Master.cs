@@ -32,7 +32,8 @@ public static class Master
 		gs.m_postLevelSurveysEnabled = true;
 		gs.m_gameSettings = new ProtoClasses.GameSettingsProto();
 		gs.m_debugSettings = new DebugSettings();
-		gs.m_testScreenshotResolutions = new List<ScreenshotResolutions>();
+		gs.m_testScreenshotEnabled = Setup.DebuggingEnabled;
+		gs.m_testScreenshotResolutions = new List<ScreenshotResolutions> { new ScreenshotResolutions { m_name = "1920x1080", m_width = 1920, m_height = 1080 } };
 		gs.m_demoTowerPagesUnlocked = UnityEngine.Resources.LoadAll<TowerAlmanacData>("Almanac/Towers").ToList();
 		gs.m_demoCreepPagesUnlocked = UnityEngine.Resources.LoadAll<CreepAlmanacData>("Almanac/Creeps").ToList();
 		gs.m_themeMusic = Art.Sound("ThemeMusic", 90, true);

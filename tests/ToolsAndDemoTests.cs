@@ -213,6 +213,32 @@ public class ToolsAndDemoTests : HostTests
 		NoErrors();
 	}
 
+	// From the project's root, the editor's working folder: the level's preview, and a test screenshot per language named by the resolution.
+	[Fact]
+	public void ScreenshotKeysWriteTheLevelsPreviewAndATestScreenshotPerLanguage()
+	{
+		HostRunner game = Boot("debug");
+		Play(game, "Level01");
+		Environment.CurrentDirectory = Path.Combine(Engine.ResourcesRoot, "..", "..");
+		string preview = GameConstants.C_LEVEL_PREVIEW_PATH + "Level01Preview.png";
+		string[] before = Directory.GetFiles(GameConstants.C_TEST_SCREENSHOT_PATH);
+		try
+		{
+			game.Run("key PreviewScreenshot");
+			game.Run("key TestScreenshot");
+			game.Run("wait 1");
+			Assert.True(File.Exists(preview));
+			string[] shots = Directory.GetFiles(GameConstants.C_TEST_SCREENSHOT_PATH).Except(before).ToArray();
+			Assert.Equal(GameStrings.Get().m_supportedLanguages.Select(l => "1920x1080 - " + l).Order(), shots.Select(s => Path.GetFileName(s)[..^" - yyyy-MM-dd_HH-mm-ss.png".Length]).Order());
+		}
+		finally
+		{
+			File.Delete(preview);
+			Array.ForEach(Directory.GetFiles(GameConstants.C_TEST_SCREENSHOT_PATH).Except(before).ToArray(), File.Delete);
+		}
+		NoErrors();
+	}
+
 	// A demo level won from the debug panel, the victory panel reached (past the post-level survey, where it is asked).
 	static void Win(HostRunner game)
 	{
