@@ -27,6 +27,7 @@ public class HostRunner : IDisposable
 
 	readonly string m_data, m_server, m_resources;
 	readonly RunMode m_runMode;
+	readonly RuntimePlatform m_platform;
 	readonly bool m_debug, m_checkForUpdates;
 	StringBuilder m_printed;
 	GameObject m_hover;
@@ -35,13 +36,14 @@ public class HostRunner : IDisposable
 	// Explicit, so the defaults above are read before the first run changes them.
 	static HostRunner() { }
 
-	public HostRunner(string data = null, string server = null, string runMode = null, bool debug = false, string resources = null, bool checkForUpdates = false)
+	public HostRunner(string data = null, string server = null, string runMode = null, bool debug = false, string resources = null, bool checkForUpdates = false, string platform = null)
 	{
 		m_data = data;
 		m_server = server ?? C_NO_SERVER;
 		m_runMode = runMode == null ? s_defaultRunMode : Enum.Parse<RunMode>(runMode, true);
 		m_debug = debug || s_defaultDebug;
 		m_checkForUpdates = checkForUpdates || s_defaultCheckForUpdates;
+		m_platform = platform == null ? RuntimePlatform.LinuxPlayer : Enum.Parse<RuntimePlatform>(platform, true);
 		m_resources = resources ?? FindResources(Directory.GetCurrentDirectory()) ?? FindResources(AppContext.BaseDirectory);
 		Application.logMessageReceived += OnLog;
 	}
@@ -82,6 +84,7 @@ public class HostRunner : IDisposable
 		Setup.RunMode = m_runMode;
 		Setup.DebuggingEnabled = m_debug;
 		Setup.CheckForUpdates = m_checkForUpdates;
+		Engine.Platform = m_platform;
 		Engine.LoadFirstScene(Setup.C_FIRST_SCENE);
 		Frames(2);
 	}
@@ -159,7 +162,10 @@ public class HostRunner : IDisposable
 				Frames(1);
 				break;
 			case "key": Key(Need(arg)); break;
-			case "tap": Mouse(words); Press(down => Input.SetMouseButton(0, down)); break;
+			case "tap":
+				Mouse(words);
+				Press(GameSystem.GetPlatformType() == PlatformType.mobile ? down => Input.SetTouch(Input.mousePosition, down) : down => Input.SetMouseButton(0, down));
+				break;
 			case "mouse": Mouse(words); Frames(1); break;
 			case "screen": PrintScreen(); break;
 			case "units": Units(); break;

@@ -6,7 +6,7 @@ static class Program
 {
 	static int Main(string[] args)
 	{
-		string data = null, server = null, runMode = null, resources = null, script = null;
+		string data = null, server = null, runMode = null, resources = null, script = null, platform = null;
 		bool debug = false, checkForUpdates = false;
 		for (int i = 0; i < args.Length; i++)
 		{
@@ -28,12 +28,13 @@ static class Program
 				case "--run-mode": runMode = value; break;
 				case "--resources": resources = value; break;
 				case "--script": script = value; break;
+				case "--platform": platform = value; break;
 				default:
-					Console.Error.WriteLine("usage: Host [--data DIR] [--server URL] [--run-mode MODE] [--debug] [--check-updates] [--resources DIR] [--script FILE] [< commands]");
+					Console.Error.WriteLine("usage: Host [--data DIR] [--server URL] [--run-mode MODE] [--debug] [--check-updates] [--platform NAME] [--resources DIR] [--script FILE] [< commands]");
 					return 2;
 			}
 		}
-		using HostRunner runner = new HostRunner(data, server, runMode, debug, resources, checkForUpdates);
+		using HostRunner runner = new HostRunner(data, server, runMode, debug, resources, checkForUpdates, platform);
 		runner.Start();
 		using TextReader input = script != null ? File.OpenText(script) : Console.In;
 		for (string line = input.ReadLine(); line != null && !runner.Done; line = input.ReadLine())

@@ -21,10 +21,10 @@ public abstract class HostTests : IDisposable
 	}
 
 	// A new run of the game three seconds after the first scene; earlier runs stop listening to the log.
-	protected HostRunner Boot(string data, string runMode, bool debug, string resources = null)
+	protected HostRunner Boot(string data, string runMode, bool debug, string resources = null, string platform = null)
 	{
 		m_runs.ForEach(r => r.Dispose());
-		HostRunner run = new HostRunner(data, null, runMode, debug, resources);
+		HostRunner run = new HostRunner(data, null, runMode, debug, resources, false, platform);
 		m_runs.Add(run);
 		run.Start();
 		run.Run("wait 3");

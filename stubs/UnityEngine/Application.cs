@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Application, Screen, Resolution and QualitySettings: a Linux player on a 1920x1080 display.
+// Stand-in for UnityEngine's Application, Screen, Resolution and QualitySettings: a player on a 1920x1080 display, on Engine.Platform (LinuxPlayer unless set).
 using System.IO;
 
 namespace UnityEngine
@@ -22,7 +22,7 @@ namespace UnityEngine
 				return Engine.PersistentDataPath;
 			}
 		}
-		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+		public static RuntimePlatform platform => Engine.Platform;
 		public static bool isEditor => false;
 		public static SystemLanguage systemLanguage => SystemLanguage.English;
 		public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;

@@ -2,7 +2,7 @@
 //   Scenes[name] = builder; LoadFirstScene(name) loads at once, SceneManager.LoadScene at the end of the frame.
 //   BuildPrefab(name, build) / Prefab(go): a hierarchy kept as an asset (no scene, no lifecycle, not found, not unloaded).
 //   RegisterResource(path, asset) and ResourcesRoot (TextAssets) answer Resources.Load/LoadAll.
-//   Frame(dt) runs one frame, once the web requests in flight are answered; Roots lists the live root GameObjects; PersistentDataPath, QuitRequested (set by Application.Quit;
+//   Frame(dt) runs one frame, once the web requests in flight are answered; Roots lists the live root GameObjects; PersistentDataPath, Platform (Application.platform), QuitRequested (set by Application.Quit;
 //   at the end of that frame OnApplicationQuit is sent and everything destroyed), ApplicationPause(bool), Reset() for tests.
 // While a scene builder, BuildPrefab or Instantiate runs, lifecycle messages wait until it ends (objects are set up first).
 using System;
@@ -16,6 +16,7 @@ namespace UnityEngine
 	{
 		public static readonly Dictionary<string, Action> Scenes = new Dictionary<string, Action>();
 		public static string PersistentDataPath = Path.Combine(Path.GetTempPath(), "UnityStandIn", "persistent");
+		public static RuntimePlatform Platform = RuntimePlatform.LinuxPlayer;
 		public static bool QuitRequested;
 
 		internal static readonly List<GameObject> s_objects = new List<GameObject>();
@@ -151,6 +152,7 @@ namespace UnityEngine
 			s_pendingScene = null;
 			s_defer = 0;
 			QuitRequested = s_quitDone = false;
+			Platform = RuntimePlatform.LinuxPlayer;
 			Time.Reset();
 			Screen.Reset();
 			QualitySettings.Reset();

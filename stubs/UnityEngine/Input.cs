@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Input, KeyCode, Touch, TouchPhase: state set by the host through SetButton/SetKey/SetMouseButton/SetMousePosition/SetAxis; no touch screen.
+// Stand-in for UnityEngine's Input, KeyCode, Touch, TouchPhase: state set by the host through SetButton/SetKey/SetMouseButton/SetMousePosition/SetAxis/SetTouch; one finger at most, mouse button 0 following it.
 using System;
 using System.Collections.Generic;
 
@@ -24,11 +24,12 @@ namespace UnityEngine
 			{ "right shift", KeyCode.RightShift }, { "left ctrl", KeyCode.LeftControl }, { "left alt", KeyCode.LeftAlt },
 		};
 		static readonly string[] s_mouseAxes = { "Mouse X", "Mouse Y", "Mouse ScrollWheel" };
+		static Touch[] s_touches = Array.Empty<Touch>();
 
 		public static Vector3 mousePosition { get; private set; }
-		public static int touchCount => 0;
-		public static Touch[] touches => Array.Empty<Touch>();
-		public static Touch GetTouch(int index) => touches[index];
+		public static int touchCount => s_touches.Length;
+		public static Touch[] touches => (Touch[])s_touches.Clone();
+		public static Touch GetTouch(int index) => s_touches[index];
 
 		static void Set(string id, bool down)
 		{
@@ -59,8 +60,17 @@ namespace UnityEngine
 			mousePosition = position;
 		}
 
+		// A finger put down (Began) or lifted (Ended) at position; as Unity's simulated mouse, the pointer and mouse button 0 follow it.
+		public static void SetTouch(Vector2 position, bool down)
+		{
+			SetMousePosition(position);
+			SetMouseButton(0, down);
+			s_touches = new[] { new Touch { position = position, phase = down ? TouchPhase.Began : TouchPhase.Ended } };
+		}
+
 		internal static void EndFrame()
 		{
+			s_touches = Array.FindAll(s_touches, t => t.phase != TouchPhase.Ended);
 			s_down.Clear();
 			s_up.Clear();
 			foreach (string axis in s_mouseAxes)
