@@ -1,7 +1,7 @@
 using System;
 using Xunit;
 
-// The mobile side (job 24) through the host's --platform: a tap is a touch, began one frame and ended the next.
+// The mobile side through the host's --platform: a tap is a touch, began one frame and ended the next.
 public class MobileTests : HostTests
 {
 	[Fact]

@@ -7,7 +7,7 @@ using ProtoClasses;
 using UnityEngine;
 using Xunit;
 
-// Level scripts and tutorials (job 11), and resume saves, the time rewinder and debug saves with their list (job 14), played through the host.
+// Level scripts and tutorials, and resume saves, the time rewinder and debug saves with their list, played through the host.
 // Maps are 12x8 (Assets/LevelScenes.cs): the cake goes at 9 4; a building button places where the mouse is, so it is clicked with the mouse off the grid.
 public class ScriptsAndSavesTests : HostTests
 {
