@@ -1,7 +1,8 @@
 // The creeps: an EnemyUnit prefab for each creep class (Prefabs/Units/<id>), a swarm pattern of one (<id>) and of three
 // (<id>3) for each (Prefabs/SwarmPatterns), their buffs, projectiles, the queen's egg spawn point and cake poof, and the
-// almanac pages (Almanac/Creeps/<id>, in page order). Each creep's sprite child holds its animator, whose parameters, states
-// and clip events are the ones its script sets, triggers and receives (DestroyUnit, SpawnSpice, TriggerSound, TriggerSpiceSound).
+// almanac pages (Almanac/Creeps/<id>, in page order) with the swarms each tower's page lists. Each creep's sprite child holds
+// its animator, whose parameters, states and clip events are the ones its script sets, triggers and receives (DestroyUnit,
+// SpawnSpice, TriggerSound, TriggerSpiceSound).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -216,6 +217,16 @@ public static class Creeps
 			page.m_effectiveTowers = towers.Select(t => UnityEngine.Resources.Load<Tower>("Prefabs/Units/" + t)).Where(t => t).ToList();
 			creep.m_almanacPage = page;
 			Engine.RegisterResource("Almanac/Creeps/" + creep.m_id, page);
+		}
+		// Each tower page lists the swarms its damage suits, as the creep pages above name that tower.
+		foreach ((StructureUnit tower, string[] swarms) in new (StructureUnit, string[])[]
+		{
+			(Units.StrawberryShooter, new[] { "Ant", "Fly" }), (Units.Frosting, new[] { "CrabApple", "RocketSnail" }),
+			(Units.WatermelonCatapult, new[] { "Spider", "TrojanHorse" }), (Units.Cleaver, new[] { "Ant", "Worm" }),
+			(Units.CarrotTower, new[] { "Grasshopper", "BroAnt" }), (Units.RollingPin, new[] { "Centipede" }),
+		})
+		{
+			tower.m_almanacPage.m_mostEffectiveAgainstList = swarms.Select(s => UnityEngine.Resources.Load<SwarmPattern>("Prefabs/SwarmPatterns/" + s)).ToList();
 		}
 		horse.m_swarmToSpawnOnDeath = UnityEngine.Resources.Load<SwarmPattern>("Prefabs/SwarmPatterns/Ant3");
 	}

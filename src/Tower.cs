@@ -505,7 +505,7 @@ public class Tower: MonoBehaviour
         m_currentRange += m_innerRadius;
 
         //Unoptimal to resize the collider if it doesn't need to be.
-        if (m_currentRange != prevRange)
+        if (m_currentRange != prevRange || m_rangeAffectedByPathing)
         {
             if (m_scanCollider is SyncColliderCircle)
             {

@@ -284,4 +284,22 @@ public class DayTests : IDisposable
 		Assert.InRange(Timer(Run("screen")), 0.01f, left - 0.5f);
 		Assert.Empty(m_game.Errors);
 	}
+
+	[Fact]
+	public void ARollingPinTurnedToALaneAsLongAsItsOldOneRollsItsDoughDownTheNewOne()
+	{
+		Play("Level08", "CakeInvulnerableCheckbox", "UnlimitedResourcesCheckbox");
+		Run("click NewThingUnlockedPanel/ContinueButton");
+		Place("key PlaceCake", 9, 4);
+		// At (6, 5), between the carrot above and a wall on its right, the pin faces left or down onto a one-cell lane;
+		// the creeps' row is below it.
+		Place("key Building1", 7.5f, 5.5f);
+		Place("key Building7", 6.5f, 5.5f);
+		Assert.Equal(FVector2.left, Structure("RollingPin").m_facing);
+		Run("mouse 6.5 5.5");
+		Command("Commands/FaceDown");
+		Run("click ReadyDefendButton");
+		Until("units", "(?m)^Doughball #\\d+ \\(6\\.\\d+, 4\\.");
+		Assert.Empty(m_game.Errors);
+	}
 }

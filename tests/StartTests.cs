@@ -123,6 +123,24 @@ public class StartTests : HostTests
 	}
 
 	[Fact]
+	public void TheNewTowerPopupsAlmanacButtonOpensThatTowersPageWhoseCreepsOpenTheirOwn()
+	{
+		HostRunner game = Boot("debug", true);
+		game.Run("key DebugMenu");
+		game.Run("click LevelSelectList/ContentPanel/ListButton(Clone)[" + GameSystem.Get().m_levelList.IndexOf(Levels.Level07) + "]");
+		game.Run("wait 2");
+		game.Run("click DebugPanel/CloseButton");
+		// Level07 brings the cleaver; its first night's preview has unlocked the ants' page, so the cleaver's page lists them.
+		game.Run("click NewThingUnlockedPanel/UnlockButton");
+		string screen = game.Run("screen");
+		Shows(screen, "AlmanacPanel/TowerPanel/TowerImage", "image=CleaverPage");
+		Shows(screen, "AlmanacPanel/TowerPanel/SpawnPreviewWave(Clone)", "image=Ant [Button]");
+		game.Run("click AlmanacPanel/TowerPanel/SpawnPreviewWave(Clone)");
+		Shows(game.Run("screen"), "CreepPanel/CreepPage1/CreepImage", "image=AntPage");
+		NoErrors();
+	}
+
+	[Fact]
 	public void CreditsShowAContributorAndItsWebLinkOpens()
 	{
 		HostRunner game = Boot();
