@@ -31,5 +31,15 @@ public abstract class HostTests : IDisposable
 		return run;
 	}
 
+	// A level from the debug level list, the debug menus closed again.
+	protected static void Play(HostRunner game, string id)
+	{
+		game.Run("key DebugMenu");
+		game.Run("click LevelSelectList/ContentPanel/ListButton(Clone)[" + GameSystem.Get().m_levelList.FindIndex(l => l.m_id == id) + "]");
+		game.Run("wait 2");
+		game.Run("key DebugMenu");
+		Assert.Equal(id, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+	}
+
 	protected void NoErrors() => Assert.All(m_runs, r => Assert.Empty(r.Errors));
 }

@@ -126,10 +126,7 @@ public class StartTests : HostTests
 	public void TheNewTowerPopupsAlmanacButtonOpensThatTowersPageWhoseCreepsOpenTheirOwn()
 	{
 		HostRunner game = Boot("debug", true);
-		game.Run("key DebugMenu");
-		game.Run("click LevelSelectList/ContentPanel/ListButton(Clone)[" + GameSystem.Get().m_levelList.IndexOf(Levels.Level07) + "]");
-		game.Run("wait 2");
-		game.Run("click DebugPanel/CloseButton");
+		Play(game, "Level07");
 		// Level07 brings the cleaver; its first night's preview has unlocked the ants' page, so the cleaver's page lists them.
 		game.Run("click NewThingUnlockedPanel/UnlockButton");
 		string screen = game.Run("screen");

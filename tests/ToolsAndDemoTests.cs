@@ -36,16 +36,6 @@ public class ToolsAndDemoTests : HostTests
 
 	static void Shows(string screen, string path, string what) => Assert.Matches("(?m)" + Regex.Escape(path) + " .*" + Regex.Escape(what), screen);
 
-	// A level from the debug level list.
-	static void Play(HostRunner game, string id)
-	{
-		game.Run("key DebugMenu");
-		game.Run("click LevelSelectList/ContentPanel/ListButton(Clone)[" + GameSystem.Get().m_levelList.FindIndex(l => l.m_id == id) + "]");
-		game.Run("wait 2");
-		game.Run("key DebugMenu");
-		Assert.Equal(id, Scene);
-	}
-
 	// Placement by a building key: the mouse leaves the grid first, and validity is checked a frame behind it.
 	static void Place(HostRunner game, string key, float x, float y)
 	{
