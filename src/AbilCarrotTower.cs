@@ -88,10 +88,11 @@ public class AbilCarrotTower : AbilCommand
         int totalSides = Mathf.CeilToInt((float)m_currentNumberOfMissiles/(float)m_missilesFiredPerVolley);
         FixedPoint startAngle = Util.NormalizeAngle(m_targetingAngle + m_sideRelativeStartAngle);
         // Angle step between volleys on the first side. The second side mirrors it by subtracting
-        // the relative angles.
-        FixedPoint deltaAngle = FixedPoint.Abs((Util.NormalizeAngle(m_targetingAngle + m_sideRelativeEndAngle)-startAngle) / (FixedPoint)totalSides); 
+        // the relative angles. The step comes from the relative angles, so it does not jump where
+        // the fan crosses 0 degrees.
+        FixedPoint deltaAngle = FixedPoint.Abs((m_sideRelativeEndAngle - m_sideRelativeStartAngle) / (FixedPoint)totalSides); 
         FixedPoint startAngle2 =  Util.NormalizeAngle(m_targetingAngle - m_sideRelativeStartAngle);
-        FixedPoint deltaAngle2 = FixedPoint.Abs((Util.NormalizeAngle(m_targetingAngle - m_sideRelativeEndAngle) - startAngle2) / (FixedPoint)totalSides); 
+        FixedPoint deltaAngle2 = FixedPoint.Abs((m_sideRelativeStartAngle - m_sideRelativeEndAngle) / (FixedPoint)totalSides); 
 
         int targetIndex = 0;
         for (int i = 0; i < m_currentNumberOfMissiles; i++)

@@ -8,7 +8,8 @@ public class AbilCleaverTower : AbilCommand
         if (!m_caster || m_caster.m_towerComponent.EnemiesInRange().Count == 0)
         {
             AudioEngine.Play(Player.Get().m_errorSoundTowerActivation);
-            m_caster.FlashNoTargetIcon();
+            if (m_caster)
+                m_caster.FlashNoTargetIcon();
             CastCancel();
             return;
         }

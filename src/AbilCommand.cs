@@ -222,8 +222,6 @@ public class AbilCommand : Command
         m_targetStructure = unitSystem.StructureUnitWithTag(castData.m_targetUnitTag);
         m_targetPoint = new FVector2((FixedPoint)castData.m_targetPointX, (FixedPoint)castData.m_targetPointY);
 
-        Player.Get().ModifyWorkers(-1);
-
         //If our caster is null, we may have sold the tower and are just viewing the playback again. Bail
         if (m_caster == null)
         {
@@ -237,7 +235,8 @@ public class AbilCommand : Command
             print("ERROR Ability " + gameObject.name + " attempting to be cast from playback, but could not find target unit.");
             return;
         }
-        
+
+        Player.Get().ModifyWorkers(-1);
         CastStart();
     }
 
@@ -245,7 +244,7 @@ public class AbilCommand : Command
     public void CastCancel()
     {
         //Stop cast animation
-        if (m_animFlagOnCastStart != AnimParams.none)
+        if (m_animFlagOnCastStart != AnimParams.none && m_caster)
         {
             AnimationSystem.SetParamBool(m_caster.m_animator, m_animFlagOnCastStart, false);
         }
@@ -263,11 +262,14 @@ public class AbilCommand : Command
     public void CastComplete()
     {
         m_casting = false;
-        m_caster.SetCastingAbility(false);
-        m_caster.UpdateStructureUIAbilityReadyState();
+        if (m_caster)
+        {
+            m_caster.SetCastingAbility(false);
+            m_caster.UpdateStructureUIAbilityReadyState();
+        }
 
         // On mobile, a finished cast also hides the range indicator and clears the selection.
-        if (GameSystem.GetPlatformType() == PlatformType.mobile && m_caster.m_towerComponent)
+        if (GameSystem.GetPlatformType() == PlatformType.mobile && m_caster && m_caster.m_towerComponent)
         {
             m_caster.m_towerComponent.ShowHideRangeIndicator(false);
             UnitSelection.Get().ForceDeselect();

@@ -213,6 +213,7 @@ public class AlmanacPanel : UIControl
 		PopulateCreepPanel();
 		// Previous stays visible so it can go back to the tower section.
 		m_previousPageButton.SetVisible(true);
+		m_nextPageButton.SetVisible(m_creepPageIndex < m_creepPages.Count - 2);
 	}
 
 	public void JumpToTower(StructureUnit tower)
@@ -228,6 +229,10 @@ public class AlmanacPanel : UIControl
 				if (m_towerPageIndex == 0)
 				{
 					m_previousPageButton.SetVisible(false);
+				}
+				else
+				{
+					m_previousPageButton.SetVisible(true);
 				}
 				m_nextPageButton.SetVisible(true);
 			}
@@ -253,6 +258,10 @@ public class AlmanacPanel : UIControl
 				if (m_creepPageIndex >= m_creepPages.Count - 2)
 				{
 					m_nextPageButton.SetVisible(false);
+				}
+				else
+				{
+					m_nextPageButton.SetVisible(true);
 				}
 				m_previousPageButton.SetVisible(true);
 			}

@@ -21,11 +21,11 @@ public class BalanceTestEditorPanel : UIControl
 		DirectoryInfo info=new DirectoryInfo(GameConstants.C_BALANCE_TEST_DIR);
 		if(info.Exists)
 		{
-			// Only file names are kept, so a test found in a subfolder is later looked up by name
-			// directly under the test directory.
+			// Names are kept relative to the test directory, so a test found in a subfolder is later
+			// looked up in that subfolder.
 			FileInfo[] fileInfo=info.GetFiles("*",SearchOption.AllDirectories);
 			for(int i=0;i<fileInfo.Length;i++)
-				testList.Add(fileInfo[i].Name);
+				testList.Add(Path.GetRelativePath(info.FullName,fileInfo[i].FullName));
 		}
 		return testList;
 	}
@@ -122,6 +122,8 @@ public class BalanceTestEditorPanel : UIControl
 
 	public void RunSelectedButtonClicked()
 	{
+		if(m_selectedTest=="")
+			return;
 		StartCoroutine(RunSpecificTest(m_selectedTest,m_selectedNightIndex));
 	}
 
@@ -271,9 +273,9 @@ public class BalanceTestEditorPanel : UIControl
 				// gold adds 0.
 				normalDamagePerGold+=(unit.m_damageDealt-unit.m_abilDamageDealt)/totalCost;
 				totalDamagePerGold+=unit.m_damageDealt/totalCost;
-				// This divides by the worker cost, which the gold check above does not guard, so a
-				// tower that uses no workers fails here.
-				totalDamagePerWorkerSpent+=unit.m_damageDealt/totalWorkerCost;
+				// A tower that uses no workers adds nothing per worker.
+				if(totalWorkerCost>0)
+					totalDamagePerWorkerSpent+=unit.m_damageDealt/totalWorkerCost;
 				normalHits+=unit.m_totalTargetsHit-unit.m_abilTargetsHit;
 				totalHits+=unit.m_totalTargetsHit;
 				numVolleys+=unit.m_timesFired;
@@ -400,7 +402,8 @@ public class BalanceTestEditorPanel : UIControl
 							totalDamage+=unit.m_damageDealt;
 							normalDamagePerGold+=(unit.m_damageDealt-unit.m_abilDamageDealt)/totalCost;
 							totalDamagePerGold+=unit.m_damageDealt/totalCost;
-							totalDamagePerWorkerSpent+=unit.m_damageDealt/totalWorkerCost;
+							if(totalWorkerCost>0)
+								totalDamagePerWorkerSpent+=unit.m_damageDealt/totalWorkerCost;
 							normalHits+=unit.m_totalTargetsHit-unit.m_abilTargetsHit;
 							totalHits+=unit.m_totalTargetsHit;
 							numVolleys+=unit.m_timesFired;

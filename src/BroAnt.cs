@@ -172,14 +172,15 @@ public class BroAnt : EnemyUnit
     {
         UnitSystem unitSystem = UnitSystem.Get();
         // A carrier killed while holding the cake scatters one chunk per cake HP it took, at
-        // random offsets inside its current grid cell.
+        // random offsets inside its current grid cell. One killed during the pick-up delay has
+        // taken none yet, so it scatters none.
         if (m_cakeChunks.Count > 0)
         {
             m_cakeChunks[0].Remove(true);
 
             GridCoords spawnGridCoords = Grid.Get().GetGridCoordsFromWorldPosition(GetPosition());
 
-            for (int i = 0; i < m_cakeHPWhenPickedUp; i++)
+            for (int i = 0; !m_pickingUpCake && i < m_cakeHPWhenPickedUp; i++)
             {
                 float xOffsetInGrid = Random.Range(0f, 0.99f);
                 float yOffsetInGrid = Random.Range(0f, 0.99f);
@@ -236,6 +237,9 @@ public class BroAnt : EnemyUnit
     protected override System.Collections.IEnumerator PickUpCakeComplete()
     {
         yield return new WaitForSeconds((float)m_cakePickupDelay);
+        // An ant killed during the delay takes nothing.
+        if (!m_isAlive)
+            yield break;
         m_pickingUpCake = false;
         // The damage equals the HP recorded at pick-up, so any healing the cake gets during the
         // delay is not taken.

@@ -59,6 +59,7 @@ public class BugReportPanel : UIControl
 		screenshot.ReadPixels(new Rect(0,0,width,height),0,0);
 		screenshot.Apply();
 		byte[] screenshotBytes=screenshot.EncodeToPNG();
+		Destroy(screenshot);
 		SetAnchoredPositionRaw(m_anchoredPosition);
 		uiSystem.m_settingsPanel.SetAnchoredPositionRaw(settingsAnchoredPosition);
 		

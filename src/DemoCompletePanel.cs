@@ -51,8 +51,9 @@ public class DemoCompletePanel : UIControl {
 	}
 	
 	public void EmailEntryEditEnd() {
-		// Edit-end also fires when focus is lost, so only Return or keypad Enter submits.
-		if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter)) {
+		// Edit-end also fires when focus is lost, so only Return or keypad Enter submits, and only
+		// with an address entered, as OK is.
+		if (m_emailEditBox.GetText() != "" && (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter))) {
 			OKButtonClick();
 		}
 	}

@@ -80,8 +80,9 @@ public class EndlessModeOverPanel : UIControl {
 		}
 		else if (gameSys.m_runMode == RunMode.kartridge) {
 			string kartridgeName = Kartridge.GetUsername();
-			if (kartridgeName != null) {
-				if (PlayerProgress.GetVanityName() != kartridgeName) {
+			// With no platform name, a vanity name already stored also hides the name entry.
+			if (kartridgeName != null || PlayerProgress.GetVanityName() != "") {
+				if (kartridgeName != null && PlayerProgress.GetVanityName() != kartridgeName) {
 					m_nameToSubmit = kartridgeName;
 					StartCoroutine(VanityNameSubmit());
 				}
@@ -114,8 +115,8 @@ public class EndlessModeOverPanel : UIControl {
 		}
 		else if (gameSys.m_runMode == RunMode.jump) {
 			string jumpName = gameSys.m_jumpUserID;
-			if (jumpName != null) {
-				if (PlayerProgress.GetVanityName() != jumpName) {
+			if (jumpName != null || PlayerProgress.GetVanityName() != "") {
+				if (jumpName != null && PlayerProgress.GetVanityName() != jumpName) {
 					m_nameToSubmit = jumpName;
 					StartCoroutine(VanityNameSubmit());
 				}

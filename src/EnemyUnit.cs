@@ -742,7 +742,7 @@ public class EnemyUnit : Unit
 	{
         if (Grid.Get().GetGridCoordsFromWorldPosition(GetPosition()) != currentSquare)
         {
-            SetPosition(FVector2.Clamp(GetPosition(), currentSquare, currentSquare + new GridCoords(1, 1)));
+            SetPosition(FVector2.Clamp(GetPosition(), currentSquare, currentSquare + new FVector2(31.0f/32.0f, 31.0f/32.0f)));
             UpdateLastPosition();
             UnitSystem.Get().PushUnitPositionToTransform(this, this.GetPosition());
             UpdateCakePosition();
@@ -778,9 +778,9 @@ public class EnemyUnit : Unit
 		m_distanceToGoal += FVector2.Distance(GetPosition(), currentPath[m_pathCurrentDestinationIndex]);
 
         FixedPoint fullPathDist;
-		if (m_pathingType == PathingType.flyer)
+		if (m_pathingType != PathingType.ground)
 		{
-            fullPathDist = m_pathDistances[PathingType.ground] + m_pathDistances[PathingType.flyer];
+            fullPathDist = m_pathDistances[PathingType.ground] + m_pathDistances[m_pathingType];
 		}
 		else
         {
@@ -1034,7 +1034,7 @@ public class EnemyUnit : Unit
 				
 				if(m_pathingType == PathingType.flyer)
 				{
-					myPathListLength = m_pathLists[PathingType.ground].Count - 1;
+					myPathListLength = m_pathLists[PathingType.flyer].Count - 1;
 				}
 				
 				previousWaypointIndex = myPathListLength;		

@@ -24,8 +24,8 @@ public class GameState
 	/// </summary>
 	public bool m_usedAllEggs;
 	/// <summary>
-	/// Not initialised by the constructor beyond its initializer and not copied to the proto, so it
-	/// is lost on conversion.
+	/// Not initialised by the constructor beyond its initializer; copied to the proto's list of the
+	/// same name.
 	/// </summary>
 	public List<string> m_upgradesResearchedNames = new List<string>(); //Consolidating down to string for protobuff conversion
 
@@ -74,6 +74,7 @@ public class GameState
             proto.m_abilitiesCast.Add(m_abilitiesCast[i].ConvertToProto());
         }
         proto.m_timeElapsed = m_timeElapsed;
+        proto.m_upgradesResearchedNames.AddRange(m_upgradesResearchedNames);
         
         return proto;
     }

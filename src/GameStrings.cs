@@ -134,7 +134,7 @@ public class GameStrings : MonoBehaviour {
 
 			if( formattedString.Contains( m_platformTag ) ) {
 				int first = formattedString.IndexOf( m_platformTag );
-				int last = formattedString.IndexOf( m_endTag ) + len;
+				int last = formattedString.IndexOf( m_endTag, first ) + len;
 				string tag = formattedString.Substring( first, last-first );
 
 				string replacement = "";

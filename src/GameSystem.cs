@@ -1746,8 +1746,10 @@ public class GameSystem : MonoBehaviour
 		}
 		
 		string levelID = m_saveGame.m_levelName;
+		GameStateProto nightState = null;
 		
-		// Either overwrite or delete the current night.
+		// Either overwrite or delete the current night. The night is only left out of the file; it
+		// goes back into the live save afterwards, so a later write still finds the states it had.
 		if (m_isDay)
 		{
 			int saveStateIndex = Util.StateIndexForSpecificState(m_saveGame, m_currentDay, true);
@@ -1759,11 +1761,16 @@ public class GameSystem : MonoBehaviour
 		}
 		else
 		{
+			nightState = m_saveGame.m_gameStates[m_saveGame.m_gameStates.Count - 1];
 			m_saveGame.m_gameStates.RemoveAt(m_saveGame.m_gameStates.Count - 1);
 		}
 
 		m_saveGame.m_signedChecksum = GetSignedSaveChecksum(m_saveGame);
 		ProtoIO.SaveObjectToFile(m_saveGame, GameConstants.C_RESUME_SAVE_DIR, levelID, true, true);
+		if (nightState != null)
+		{
+			m_saveGame.m_gameStates.Add(nightState);
+		}
 
 		// Mark this resume as active
 		PlayerProgress.SetResumeActiveForLevel(levelID, true);
@@ -2272,6 +2279,8 @@ public class GameSystem : MonoBehaviour
 		byte[] bytes = capturedScreenshot.EncodeToJPG(80);
 		screenshotCam.targetTexture = null;
 		RenderTexture.active = null;
+		Destroy(rt);
+		Destroy(capturedScreenshot);
 		
 		WWWForm form = new WWWForm();
 		DataCollectionProto data = DataCollection.Get();

@@ -93,12 +93,12 @@ public class MainCamera : MonoBehaviour
 	void StartDragging()
 	{
 		m_dragging = true;
+		m_dragged = false;
 	}
 
 	void StopDragging()
 	{
 		m_dragging = false;
-		m_dragged = false;
 	}
 
 	// a flag to tell anyone that cares that the mouse is dragging the camera

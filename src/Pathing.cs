@@ -133,79 +133,82 @@ public class Pathing {
     }
 
     /// <summary>
-    /// Expands one cell per call and recurses until a footprint cell is closed or the open list
-    /// empties. Recursion depth grows with the number of cells expanded.
+    /// Expands one cell per pass, looping until a footprint cell is closed or the open list
+    /// empties.
     /// </summary>
     PathingSquare Scan(PathingSquare scanSquare) {
-        GridCoords position = scanSquare.position;
-        List<AdjacentPosition> adjacentPositions = AdjacentPositions(position);
-        for (int i = 0; i < adjacentPositions.Count; i++) {
-            GridCoords adjacentPosition = adjacentPositions[i].position;
-
-            // Expanded cells are never reopened, even if reached later at a lower cost.
-            if (SquareIsClosed(adjacentPosition)) { continue; }
-
-            int gCost = scanSquare.gCost + 1 + adjacentPositions[i].additionalCost;
-            PathingSquare openListCorrespondingSquare = SquareInOpenListWithSamePosition(adjacentPosition);
-            if (openListCorrespondingSquare != null) {
-                if (openListCorrespondingSquare.gCost > gCost) {
-                    openListCorrespondingSquare.gCost = gCost;
-                    openListCorrespondingSquare.parent = scanSquare.position;
-                    openListCorrespondingSquare.direction = adjacentPositions[i].direction;
-                }
-                //Account for direction priorities
-                else if (m_pathingType != PathingType.flyer && openListCorrespondingSquare.gCost == gCost && openListCorrespondingSquare.direction > adjacentPositions[i].direction) {
-                    openListCorrespondingSquare.gCost = gCost;
-                    openListCorrespondingSquare.parent = scanSquare.position;
-                    openListCorrespondingSquare.direction = adjacentPositions[i].direction;
+        while (true) {
+            // The search succeeds only when the cell being expanded lies in the rectangle from
+            // origin to origin + footprint - 1. Cells are tested when closed, the start included,
+            // not when first reached.
+            for (int x = 0; x < m_destinationFootprint.x; x++) {
+                for (int y = 0; y < m_destinationFootprint.y; y++) {
+                    if (scanSquare.position == m_destinationOrigin + new GridCoords(x, y)) {
+                        return scanSquare;
+                    }
                 }
             }
-            else {
-                // Manhattan distance to the destination center, matching 4-way movement at cost 1
-                // per step.
-                int hCost = Mathf.Abs(adjacentPosition.x - m_destinationCenter.x) + Mathf.Abs(adjacentPosition.y - m_destinationCenter.y);
-                PathingSquare pSquare = new PathingSquare(adjacentPosition, scanSquare.position, gCost, hCost, adjacentPositions[i].direction);
-                // Cannot add a duplicate key: a cell in m_fullList is either closed or in the open
-                // list, and both cases are handled above.
-                m_fullList.Add(pSquare.position, pSquare);
-                m_openList.Add(pSquare);
-            }
-        }
 
-        int lowestCost = -1;
-        PathingSquare lowestSquare = null;
+            GridCoords position = scanSquare.position;
+            List<AdjacentPosition> adjacentPositions = AdjacentPositions(position);
+            for (int i = 0; i < adjacentPositions.Count; i++) {
+                GridCoords adjacentPosition = adjacentPositions[i].position;
 
-        for (int i = 0; i < m_openList.Count; i++) {
-            PathingSquare openSquare = m_openList[i];
-            int cost = openSquare.gCost + openSquare.hCost;
-            // The lowest g + h wins. Ties go to the lower direction value, then to the earlier
-            // entry in the open list.
-            if (lowestSquare == null ||
-                cost < lowestCost ||
-                cost == lowestCost && openSquare.direction < lowestSquare.direction) {
-                lowestCost = cost;
-                lowestSquare = openSquare;
-            }
-        }
+                // Expanded cells are never reopened, even if reached later at a lower cost.
+                if (SquareIsClosed(adjacentPosition)) { continue; }
 
-        if (lowestSquare == null) {
-            return null;
-        }
-
-        m_openList.Remove(lowestSquare);
-        lowestSquare.closed = true;
-
-        // The search succeeds only when the chosen cell lies in the rectangle from origin to
-        // origin + footprint - 1. Cells are tested when closed, not when first reached.
-        for (int x = 0; x < m_destinationFootprint.x; x++) {
-            for (int y = 0; y < m_destinationFootprint.y; y++) {
-                if (lowestSquare.position == m_destinationOrigin + new GridCoords(x, y)) {
-                    return lowestSquare;
+                int gCost = scanSquare.gCost + 1 + adjacentPositions[i].additionalCost;
+                PathingSquare openListCorrespondingSquare = SquareInOpenListWithSamePosition(adjacentPosition);
+                if (openListCorrespondingSquare != null) {
+                    if (openListCorrespondingSquare.gCost > gCost) {
+                        openListCorrespondingSquare.gCost = gCost;
+                        openListCorrespondingSquare.parent = scanSquare.position;
+                        openListCorrespondingSquare.direction = adjacentPositions[i].direction;
+                    }
+                    //Account for direction priorities
+                    else if (m_pathingType != PathingType.flyer && openListCorrespondingSquare.gCost == gCost && openListCorrespondingSquare.direction > adjacentPositions[i].direction) {
+                        openListCorrespondingSquare.gCost = gCost;
+                        openListCorrespondingSquare.parent = scanSquare.position;
+                        openListCorrespondingSquare.direction = adjacentPositions[i].direction;
+                    }
+                }
+                else {
+                    // Manhattan distance to the destination center, matching 4-way movement at cost 1
+                    // per step.
+                    int hCost = Mathf.Abs(adjacentPosition.x - m_destinationCenter.x) + Mathf.Abs(adjacentPosition.y - m_destinationCenter.y);
+                    PathingSquare pSquare = new PathingSquare(adjacentPosition, scanSquare.position, gCost, hCost, adjacentPositions[i].direction);
+                    // Cannot add a duplicate key: a cell in m_fullList is either closed or in the open
+                    // list, and both cases are handled above.
+                    m_fullList.Add(pSquare.position, pSquare);
+                    m_openList.Add(pSquare);
                 }
             }
-        }
 
-        return Scan(lowestSquare);
+            int lowestCost = -1;
+            PathingSquare lowestSquare = null;
+
+            for (int i = 0; i < m_openList.Count; i++) {
+                PathingSquare openSquare = m_openList[i];
+                int cost = openSquare.gCost + openSquare.hCost;
+                // The lowest g + h wins. Ties go to the lower direction value, then to the earlier
+                // entry in the open list.
+                if (lowestSquare == null ||
+                    cost < lowestCost ||
+                    cost == lowestCost && openSquare.direction < lowestSquare.direction) {
+                    lowestCost = cost;
+                    lowestSquare = openSquare;
+                }
+            }
+
+            if (lowestSquare == null) {
+                return null;
+            }
+
+            m_openList.Remove(lowestSquare);
+            lowestSquare.closed = true;
+
+            scanSquare = lowestSquare;
+        }
     }
 
     bool SquareIsClosed(GridCoords position) {

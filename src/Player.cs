@@ -335,7 +335,7 @@ public class Player : MonoBehaviour
 		// gives (4,5).
 		GridCoords lastPositionFootprint = origin + structureFootprint + new GridCoords(-1, -1);
 		GridCoords gridSize = grid.m_size;
-		if (origin.x < 0 || origin.y < 0 || lastPositionFootprint.x > gridSize.x || lastPositionFootprint.y > gridSize.y) return false;
+		if (origin.x < 0 || origin.y < 0 || lastPositionFootprint.x >= gridSize.x || lastPositionFootprint.y >= gridSize.y) return false;
 		for (int x = 1; x <= structureFootprint.x; x++)
 		{
 			for (int y = 1; y <= structureFootprint.y; y++)
@@ -833,7 +833,7 @@ public class Player : MonoBehaviour
 		UISystem ui = UISystem.Get();
 		Level level = Level.Get();
 		WorkerUnit workerUnit = sUnit.m_workerAssigned;
-		// Cancelling the cake resets the build panel. It also cancels the job of every occupied
+		// Cancelling the cake resets the build panel. It also cancels the job of every other occupied
 		// worker slot below the level's worker count.
 		if (sUnit == UnitSystem.Get().m_cakeUnit)
 		{
@@ -843,7 +843,7 @@ public class Player : MonoBehaviour
 			for (int i = 0; i < level.m_workerCount; i++)
 			{
 				WorkerUnit workItem = m_activeWorkers[i];
-				if (workItem) CancelWork(workItem.m_structureAssignment);
+				if (workItem && workItem.m_structureAssignment != sUnit) CancelWork(workItem.m_structureAssignment);
 			}
 		}
 		Harvestable harvestableComp = sUnit.GetComponent<Harvestable>();

@@ -84,6 +84,11 @@ public class ProjectileUnit : Unit
 	{
 		base.Think();
 
+		// A target that died is let go, so the projectile flies on to its last living position.
+		if (m_targetUnit && !m_targetUnit.m_isAlive)
+		{
+			m_targetUnit = null;
+		}
 
 		// Macross projectiles fly straight at their fixed point until the redirect time has
 		// elapsed, then start tracking the unit; other types track a living target from the first

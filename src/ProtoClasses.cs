@@ -34,6 +34,7 @@ namespace ProtoClasses
 		[ProtoMember(11)] public int m_unitSpawnCounter;
 		[ProtoMember(12)] public List<AbilityCastDataProto> m_abilitiesCast = new List<AbilityCastDataProto>();
 		[ProtoMember(13)] public float m_timeElapsed;
+		[ProtoMember(14)] public List<string> m_upgradesResearchedNames = new List<string>();
 
 		public GameStateProto Copy()
 		{

@@ -277,7 +277,7 @@ public class ResourcesPanel : UIControl
 			}
 			// Clamped so a negative worker count or one above the level's worker count cannot
 			// index outside the carton list.
-			int num7 = Mathf.Clamp(Player.Get().m_resources.workers, 0, Level.Get().m_workerCount);
+			int num7 = Mathf.Clamp(Player.Get().m_resources.workers, 0, Mathf.Min(Level.Get().m_workerCount, m_cartonEggbirds.Count));
 			for (int j = 0; j < num7; j++)
 			{
 				m_cartonEggbirds[j].SetVisible(visible: true);

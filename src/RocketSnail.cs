@@ -44,7 +44,7 @@ public class RocketSnail : EnemyUnit
     /// </summary>
     public override int StrengthRating()
     {
-        FixedPoint strength = (FixedPoint)m_overlayHP * EnemyUnit.SpeedFromTier(m_speedTier) * m_STRFactor;
+        FixedPoint strength = (FixedPoint)m_overlayHP * EnemyUnit.SpeedFromTier(m_initialSpeedTier) * m_STRFactor;
 
         FixedPoint falseUnitStrength = (FixedPoint)(m_maxHP - m_overlayHP) * EnemyUnit.SpeedFromTier(m_transformSpeedTier) * m_STRFactor;
 

@@ -263,7 +263,11 @@ public class SpawnPoint : MonoBehaviour
                 GenerateEndlessWaves();
             }
 
-            SetNextCreepOnUI(0);
+            // A night with no waves here shows nothing, and Think stops the spawn.
+            if (CurrentNight().m_waves.Count > 0)
+            {
+                SetNextCreepOnUI(0);
+            }
         }
         else
         {
@@ -870,6 +874,7 @@ public class SpawnPoint : MonoBehaviour
             // figure out which spawn block to select
             int totalBlockWeight = 0;
             List<EndlessSpawnBlockData> validSpawnBlocks = new List<EndlessSpawnBlockData>();
+            EndlessSpawnBlockData repeatBlock = null;
             for (int i = 0; i < m_endlessSpawnBlocks.Count; i++)
             {
                 EndlessSpawnBlockData spawnBlock = m_endlessSpawnBlocks[i];
@@ -885,6 +890,10 @@ public class SpawnPoint : MonoBehaviour
                         // add to valid spawn block list
                         validSpawnBlocks.Add(spawnBlock);
                         totalBlockWeight += spawnBlock.weight;
+                    }
+                    else
+                    {
+                        repeatBlock = spawnBlock;
                     }
                 }
             }
@@ -912,9 +921,9 @@ public class SpawnPoint : MonoBehaviour
             else
             {
                 print("WARNING: No valid spawn blocks when generating spawns");
-                // Assumes at least one endless block survived filtering; otherwise this indexing
-                // throws.
-                selectedBlock = m_endlessSpawnBlocks[0];
+                // The last block repeats when it alone fits. Otherwise the first block is taken,
+                // which assumes the list holds at least one block.
+                selectedBlock = repeatBlock ?? m_endlessSpawnBlocks[0];
             }
 
             // track recently used blocks

@@ -119,6 +119,8 @@ public class SpawnPreviewPanel : UIControl
             if (m_waves[i].m_creep.m_id == creep.m_id)
             {
                 m_waves[i].SetCount(m_waves[i].m_count - 1);
+                // The stored count follows, so a redraw keeps the lowered count.
+                m_counts[i]--;
                 return;
             }
         }

@@ -280,6 +280,9 @@ public class SplashScreenPanel : UIControl
 
     public void BuildDownloadFailed()
     {
+        // Ends the wait for the download, and Play can be used again.
+        StopAllCoroutines();
+        m_playButton.SetEnabled(true);
         m_downloadProgress.SetVisible(false);
         m_statusLabel.SetTextFromGamestringPath(m_downloadFailString);
         m_errorLabel.SetTextFromGamestringPath(m_errorString);

@@ -583,6 +583,7 @@ public class Tutorial02 : MonoBehaviour, ILevelScript
                 m_tutorialPanel.SetVisible(true);
                 
                 uiSystem.m_buildingPanel.m_buildingButtons[0].StopFlashing();
+                m_wallPlacementSprite.SetActive(false);
             }
             break;
 

@@ -63,7 +63,7 @@ public class TutorialPanel : UIControl
 
         m_clickToContinueReady = true;
 
-        float lerpAmount = elapsedDisplayTime / m_clickToContinueFadeInTime;
+        float lerpAmount = (elapsedDisplayTime - m_clickToContinueDelayTime) / m_clickToContinueFadeInTime;
         if (lerpAmount >= 1.0f)
         {
             m_clickToContinueLabel.SetColor(m_baseColor);

@@ -126,7 +126,7 @@ public class UIControl : MonoBehaviour {
 	/// <summary>
 	/// Scales by reference/actual aspect ratio, weighted by the CanvasScaler match. E.g. reference
 	/// 16:9 on a 4:3 screen with match 1 gives ratioScale 1.333, so x is scaled by 1.333. With a
-	/// middle match, both axes shrink by that weight.
+	/// middle match, each axis takes that share of the scaling.
 	/// </summary>
 	public void SetAnchoredPosition( Vector2 position ) {
 		//set anchored position here, keeping the ratio correct.
@@ -143,10 +143,10 @@ public class UIControl : MonoBehaviour {
 		float widthMatch = uiSystem.m_canvasScaler.matchWidthOrHeight;
 		float heightMatch = (1f - widthMatch);
 		if ( widthMatch > 0 ) {
-			position.x *= widthMatch * ratioScale;
+			position.x *= Mathf.Lerp(1f, ratioScale, widthMatch);
 		}
 		if ( heightMatch > 0 ) {
-			position.y *= heightMatch * ratioScale;
+			position.y *= Mathf.Lerp(1f, ratioScale, heightMatch);
 		}
 
 		m_rectTransform.anchoredPosition = position;

@@ -814,7 +814,7 @@ public class UISystem : UIControl
                 if (unit && unit.m_isAlive)
                 {
                     WorkerUnit worker = unit.GetComponent<WorkerUnit>();
-                    if (worker)
+                    if (worker && worker.m_structureAssignment)
                     {
                         // A worker is ranked by its assigned structure's depth, so clicking a
                         // worker tests against that structure's grid position.
@@ -846,6 +846,12 @@ public class UISystem : UIControl
 
                     aliveCount++;
                 }
+            }
+
+            // Dead units alone under the pointer give no unit.
+            if (aliveCount == 0)
+            {
+                return null;
             }
 
             //pick the hit with the highest layer, then the greatest depth

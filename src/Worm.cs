@@ -189,7 +189,7 @@ public class Worm : EnemyUnit
                     m_nextStateChangeLoop = GameSystem.Get().m_gameLoop + FixedPoint.ToGameLoops((m_emergeTime + m_burrowDownTime) / speedFactor);
                     if (isWiggling)
                     {
-                        m_nextStateChangeLoop += m_wiggleTime.ToGameLoops();
+                        m_nextStateChangeLoop += FixedPoint.ToGameLoops(m_wiggleTime / speedFactor);
                     }
                     AnimationSystem.TriggerAnim(m_animator, AnimTriggers.up);
                     break;

@@ -14,7 +14,7 @@ public class NightTests : HostTests
 	string Run(string command) => m_game.Run(command);
 
 	// A debug run on this test's data folder, in that level on day 1 with the debug panel open. Waves, if given, are the level's
-	// spawn XML instead of its own: night 1 brings one of each swarm in turn ("Name", or "Name:seconds" before the next).
+	// spawn XML instead of its own: night 1 brings one of each swarm in turn ("Name", or "Name:seconds" before the next), or none.
 	void Play(string level, string waves = null)
 	{
 		string resources = null;
@@ -34,7 +34,7 @@ public class NightTests : HostTests
 				File.Copy(file, to, true);
 			}
 			File.WriteAllText(Path.Combine(resources, "SpawnData", level + ".xml"), "<SpawnPoints><SpawnPoint name=\"Test\" index=\"0\"><SpawnNight index=\"0\">" +
-				string.Concat(waves.Split(' ').Select(w => w.Split(':')).Select(w =>
+				string.Concat(waves.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(w => w.Split(':')).Select(w =>
 					"<SpawnWave count=\"1\" spawnDelay=\"1\" waveDelay=\"" + (w.Length > 1 ? w[1] : "2") + "\" swarmPattern=\"" + w[0] + "\"/>")) +
 				"</SpawnNight></SpawnPoint></SpawnPoints>");
 		}
@@ -136,6 +136,13 @@ public class NightTests : HostTests
 		Assert.Contains(nameof(CakeRetrievalWorkerUnit), seen);
 		Assert.Empty(UnitSystem.Get().m_activeCakeChunks);
 		Assert.True(cake.m_currentHP > nightHP);
+
+		// A night with no waves at the spawn point starts, ends at once and brings the next day.
+		Play("Level01", "");
+		Build();
+		Run("click UI/ReadyDefendButton");
+		Watch(20, u => { }, () => GameSystem.Get().m_isDay);
+		Assert.Equal(2, GameSystem.Get().m_currentDay);
 		NoErrors();
 	}
 
@@ -212,6 +219,19 @@ public class NightTests : HostTests
 		}, () => seen.Count == 6);
 		Assert.Equal(new[] { "bro ant drinks", "bro ant's rock stuns a tower", "grasshopper jumps a wall", "queen carries the whole cake",
 			"queen's eggs hatch ants", "spider webs a tower" }, seen.OrderBy(s => s));
+
+		// A bro ant killed while it lifts the cake, before the slice shows, drops nothing, and the cake keeps all its HP.
+		Play("Level06", "BroAnt");
+		Build();
+		Run("click UI/ReadyDefendButton");
+		BroAnt lifter = null;
+		Watch(120, u => { }, () => (lifter = UnitSystem.Get().m_activeEnemyUnits.OfType<BroAnt>().FirstOrDefault(b => b.m_cakeChunks.Count > 0)) != null);
+		Assert.False(lifter.m_cakeChunks[0].m_spriteRenderer.enabled);
+		lifter.TakeDamage(lifter.m_currentHP);
+		Run("wait 1");
+		StructureUnit cake = UnitSystem.Get().m_cakeUnit;
+		Assert.Equal(cake.m_maxHP, cake.m_currentHP);
+		Assert.DoesNotContain(UnitSystem.Get().m_activeCakeChunks, c => c.m_isAlive);
 		NoErrors();
 	}
 

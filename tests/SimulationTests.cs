@@ -169,6 +169,15 @@ public class SimulationTests
 		Assert.Contains(new GridCoords(4, 5), reopened.m_path);
 		Assert.Equal(8 + 3 + 2, reopened.m_pathCost);
 		Assert.Equal(reopened.m_path.Count - 1, reopened.m_pathCost);
+
+		// A start already on the destination is a path of that one cell.
+		Pathing there = new Pathing(cake + new GridCoords(1, 1), cake, cakeSize);
+		Assert.True(there.m_pathFound);
+		Assert.Equal(new[] { cake + new GridCoords(1, 1) }, there.m_path);
+		Assert.Equal(0, there.m_pathCost);
+		// A search that expands every cell of a large grid and finds no way still ends.
+		grid.GenerateGrid(new GridCoords(150, 150));
+		Assert.False(new Pathing(spawn, new GridCoords(-5, -5), cakeSize).m_pathFound);
 	}
 
 	[Fact]

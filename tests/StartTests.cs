@@ -134,6 +134,12 @@ public class StartTests : HostTests
 		Shows(screen, "AlmanacPanel/TowerPanel/SpawnPreviewWave(Clone)", "image=Ant [Button]");
 		game.Run("click AlmanacPanel/TowerPanel/SpawnPreviewWave(Clone)");
 		Shows(game.Run("screen"), "CreepPanel/CreepPage1/CreepImage", "image=AntPage");
+		// The creeps' pages all fit on their first spread, so the creeps button leaves no next page to turn to.
+		game.Run("click AlmanacPanel/TowersButton");
+		game.Run("click AlmanacPanel/CreepsButton");
+		screen = game.Run("screen");
+		Shows(screen, "CreepPanel/CreepPage1/CreepImage", "image=AntPage");
+		Assert.DoesNotContain("AlmanacPanel/NextPageButton ", screen);
 		NoErrors();
 	}
 
