@@ -190,4 +190,15 @@ public class SaveDataTests : IDisposable
 		WriteSpawnXml("Bad", "<SpawnPoint name=\"A\"><SpawnNight>");
 		Assert.Throws<XmlException>(() => LoadSpawnData("Bad"));
 	}
+
+	[Fact]
+	public void StringsTakeThisPlatformsPartOfAPlatformTagWithAVariableTagBeforeIt()
+	{
+		File.WriteAllText(Path.Combine(Engine.ResourcesRoot, "GameStrings.txt"),
+			"Hint/Tap=<platform d:Click|m:Tap/> to build\r\nHint/Spice=<d=m_count/> spice: <platform d:click|m:tap/> it\r\n");
+		m_gameSystem.m_debugSettings = new DebugSettings();
+		new GameObject("GameStrings").AddComponent<GameStrings>();
+		Assert.Equal("Click to build", GameStrings.String("Hint/Tap"));
+		Assert.Equal("<d=m_count/> spice: click it", GameStrings.String("Hint/Spice"));
+	}
 }

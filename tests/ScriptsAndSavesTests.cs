@@ -260,6 +260,18 @@ public class ScriptsAndSavesTests : HostTests
 		Assert.Equal("Level01", Game.m_activeLevelID);
 		Assert.Equal((1, true, Level.Get().m_goldPerDay[0]), (Game.m_currentDay, Game.m_isDay, Gold));
 		Assert.Null(UnitSystem.Get().m_cakeUnit);
+
+		// The game paused twice in a night: each time the resume save is written up to the day before, and the night stays in the game's save.
+		BuildDefence(6.5f, 4.5f);
+		NightToDay(2);
+		Run("click ReadyDefendButton");
+		int states = Game.m_saveGame.m_gameStates.Count;
+		Engine.ApplicationPause(true);
+		Engine.ApplicationPause(true);
+		saved = ProtoIO.LoadObjectFromFile<SaveGameProto>(GameConstants.C_RESUME_SAVE_DIR, "Level01").m_gameStates.Last();
+		Assert.Equal((2, true), (saved.m_currentDay, saved.m_isDay));
+		Assert.Equal(states, Game.m_saveGame.m_gameStates.Count);
+		Assert.False(Game.m_saveGame.m_gameStates.Last().m_isDay);
 		NoErrors();
 	}
 

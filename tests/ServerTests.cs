@@ -180,6 +180,15 @@ public class ServerTests : IDisposable
 				UntilOnScreen("VersionLabel \"1.0.0\"");
 				Assert.Contains("SplashScreenPanel/UpdateAvailablePanel/DownloadButton", Run("screen"));
 			}
+			// A patcher gone from the server by the time of the download: the download fails, and Play can be used again.
+			string patcher = Path.Combine(builds, "patcher", "release", GameConstants.C_PATCHER_PREFIX + "2.zip");
+			BootOffersUpdate();
+			File.Move(patcher, patcher + ".gone");
+			Run("click UpdateAvailablePanel/DownloadButton");
+			Until(() => !System.Text.RegularExpressions.Regex.IsMatch(Run("screen"), "SplashScreenPanel/PlayButton .*not interactable"));
+			Assert.Equal("old patcher", File.ReadAllText(GameConstants.C_PATCHER_EXE_FILE_WIN));
+			File.Move(patcher + ".gone", patcher);
+
 			BootOffersUpdate();
 			Run("click UpdateAvailablePanel/DownloadButton");
 			Assert.Matches("SplashScreenPanel/PlayButton .*not interactable", Run("screen"));

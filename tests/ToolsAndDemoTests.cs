@@ -110,6 +110,11 @@ public class ToolsAndDemoTests : HostTests
 		Place(game, "Building1", 5.5f, 5.5f);
 		Place(game, "Building5", 5.5f, 5.5f);
 		game.Run("key ToggleBalanceTestPanel");
+		// With no test selected, Run Selected does nothing.
+		game.Run("click BalanceTestEditorPanel/RunSelectedButton");
+		game.Run("wait 1");
+		Assert.False(GameSystem.Get().m_runningBalanceTest);
+		Assert.Empty(game.Errors);
 		game.Run("type BalanceTestEditorPanel/NewTestNameEditBox t1");
 		game.Run("click BalanceTestEditorPanel/SaveTestAsNewButton");
 		Assert.True(File.Exists(Path.Combine(work, "BalanceTests", "t1")));
