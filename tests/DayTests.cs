@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -216,6 +217,35 @@ public class DayTests : IDisposable
 		Tap(2.5f, 5.5f);
 		Assert.Equal("resources: workers 0 gold 20 upgradium 0", Resources(Units()));
 		Assert.Equal(6, casts.Count);
+
+		// A carrot below the creeps' row aimed straight up: every missile of its fan sets off upward, before it homes in.
+		Play("BalanceTest");
+		Place("key PlaceCake", 9, 4);
+		Place("key Building1", 5.5f, 2.5f);
+		Place("key Building6", 5.5f, 2.5f);
+		Run("click ReadyDefendButton");
+		for (int i = 0; !UnitSystem.Get().m_activeEnemyUnits.Exists(e => e.GetPosition().x > 4.5f); i++)
+		{
+			Assert.True(i < 600, "no creep came by the carrot");
+			Run("frames 1");
+		}
+		Tap(5.5f, 2.5f);
+		Tap(5.5f, 6.5f);
+		Dictionary<ProjectileUnit, FVector2> launched = new Dictionary<ProjectileUnit, FVector2>();
+		Dictionary<ProjectileUnit, bool> upward = new Dictionary<ProjectileUnit, bool>();
+		for (int i = 0; i < 60; i++)
+		{
+			Run("frames 1");
+			foreach (ProjectileUnit missile in UnityEngine.Object.FindObjectsOfType<ProjectileUnit>().Where(p => p.m_id == "CarrotMissile" && p.m_isAlive))
+			{
+				if (!launched.TryAdd(missile, missile.GetPosition()) && missile.GetPosition() != launched[missile])
+				{
+					upward.TryAdd(missile, missile.GetPosition().y > launched[missile].y);
+				}
+			}
+		}
+		Assert.Equal(4, launched.Count);
+		Assert.Equal(new[] { true, true, true, true }, upward.Values);
 		Assert.Empty(m_game.Errors);
 	}
 
