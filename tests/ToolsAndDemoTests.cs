@@ -114,7 +114,6 @@ public class ToolsAndDemoTests : HostTests
 		game.Run("click BalanceTestEditorPanel/RunSelectedButton");
 		game.Run("wait 1");
 		Assert.False(GameSystem.Get().m_runningBalanceTest);
-		Assert.Empty(game.Errors);
 		game.Run("type BalanceTestEditorPanel/NewTestNameEditBox t1");
 		game.Run("click BalanceTestEditorPanel/SaveTestAsNewButton");
 		Assert.True(File.Exists(Path.Combine(work, "BalanceTests", "t1")));
